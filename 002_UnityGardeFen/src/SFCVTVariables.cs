@@ -90,7 +90,7 @@ namespace UnityGardeFen
 			appStartTime = DateTime.UtcNow;
 			// A resume counts as a new session.
 			numberOfPriorSessions++;
-			SFLocalCache.Instance.SetNumberOfSessions(numberOfPriorSessions);
+			SFLocalCache.Instance.SetNumberOfSessions(numberOfPriorSessions+1);
 		}
 
 		public void SetCVTVariable(string variableName, string value)

@@ -171,6 +171,7 @@ namespace UnityGardeFen
             }
             
             SFCVTVariables.Instance.InitVariables();
+            if (!instance.IsTestedForSample()) instance.SetSampledUser(instance.SampleUser()); // sampled once per install, at the rate just set
             // The stored manifest is loaded first so experiments and winners are usable before, or
             // without, a backend answer.
             instance.loadStoredManifest();
