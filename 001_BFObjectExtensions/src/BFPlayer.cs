@@ -638,8 +638,8 @@ public class BFPlayer : IJSONSerializable
 			if ( energyToAdd >= 1 )
 			{
 				int integralEnergy = ( int ) System.Math.Floor( energyToAdd );
-				addEnergy( integralEnergy );
 				lastEnergyUpdate = now;
+				addEnergy( integralEnergy );
 			}
 		}
 	}

@@ -86,7 +86,7 @@ public class PZGameDataSaver : BFSingleton<PZGameDataSaver>
   }
   
   /// <summary>
-  /// Throws on read or decode errors; Load catches them and reports OnErrorWhileLoading.
+  /// Throws on read or decode errors; Load catches them, tries the backup, then reports OnErrorWhileLoading.
   /// </summary>
   private bool LoadData (string path)
   {
@@ -108,6 +108,7 @@ public class PZGameDataSaver : BFSingleton<PZGameDataSaver>
         LoadData(DataPath);
         return true;
       } catch (Exception e) {
+        try { if (RestoreBackupFile()) { LoadData(DataPath); return true; } } catch (Exception) {}
         this.Notify(OnErrorWhileLoading, e);
         return false;
       }
