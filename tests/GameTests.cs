@@ -402,6 +402,7 @@ public class GameTests : IDisposable
 			BFPlayer player = NewPlayer(NewFolder());
 			typeof(SFManager).Assembly.GetType("UnityGardeFen.SFLocalCache").GetField("_localVariations", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			PZGardeFenMgr manager = PZGardeFenMgr.SharedInstance;
+			manager.Init();
 			for (int i = 0; i < 300 && SFManager.Instance.currentState == SFManager.STATE.INIT_BACKEND; i++) {
 				Host.Frame();
 			}

@@ -32,7 +32,14 @@ public class PZGardeFenMgr {
 	private SFVariation variation;
 	private string experimentName;
 
-	private PZGardeFenMgr() {
+	private bool started;
+
+	/// <summary>
+	/// Starts GardeFen once; the game calls it at startup so the backend can answer before a level starts.
+	/// </summary>
+	public void Init() {
+		if (started) return;
+		started = true;
 		string applicationId = null;
 		string applicationKey = null;
 		TextAsset settings = (TextAsset)Resources.Load(SETTINGS_FILE, typeof(TextAsset));
@@ -50,6 +57,7 @@ public class PZGardeFenMgr {
 	/// level's variation is running it is kept, so its start is tracked once and the coins add up.
 	/// </summary>
 	public void StartLevelExperiment() {
+		Init();
 		string name = "Level" + BFPlayer.Instance.currentLevel;
 		if (variation != null && experimentName == name) return;
 		experimentName = name;

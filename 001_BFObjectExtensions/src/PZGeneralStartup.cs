@@ -4,6 +4,7 @@ public class PZGeneralStartup : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		BFFacebook.SharedInstance.Init();
+		PZGardeFenMgr.SharedInstance.Init();
 		
 		// Prompts only if the player never cancelled login and has unlocked level 2. A missing key
 		// reads as 0, meaning not cancelled.
