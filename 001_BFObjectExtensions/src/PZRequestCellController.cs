@@ -21,7 +21,7 @@ public class PZRequestCellController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Bound by the scene to selectedCheckbox's CheckChanged.
+	/// Bound by the scene to selectedCheckbox's Click, which the player alone raises.
 	/// </summary>
 	public void HandleCheckboxChanged() {
 		this.Changed(checkboxChanged);

@@ -15,7 +15,7 @@ public class PZStoreDelegate : MonoBehaviour
 		Store.OnStoreDidConnect+=HandleOnStoreLoaded;
 		Store.OnStoreDidFailToConnect+=HandleOnStoreFailedToLoad;
 		Store.OnStoreDidCompletePurchase+=HandleOnStorePurchaseSucceeded;
-		Store.OnStoreDidFailPurchase+= HandleOnStorePurchaseFailed;
+		Store.OnStoreDidCancelPurchase+= HandleOnStorePurchaseFailed;
 		
 		// Attempt to connect to the store if not connected yet
 		if(!Store.IsOnline())
@@ -30,7 +30,7 @@ public class PZStoreDelegate : MonoBehaviour
 		Store.OnStoreDidConnect-=HandleOnStoreLoaded;
 		Store.OnStoreDidFailToConnect-=HandleOnStoreFailedToLoad;
 		Store.OnStoreDidCompletePurchase-=HandleOnStorePurchaseSucceeded;
-		Store.OnStoreDidFailPurchase-= HandleOnStorePurchaseFailed;
+		Store.OnStoreDidCancelPurchase-= HandleOnStorePurchaseFailed;
 	}
 	
 	private void HandleOnStorePurchaseFailed(PurchasableItem obj)

@@ -47,9 +47,12 @@ public class dfCheckbox : dfControl {
 		}
 	}
 
+	/// <summary>
+	/// Click is raised before the box flips, so a click handler still reads the state it had.
+	/// </summary>
 	protected internal override void OnClick(dfMouseEventArgs args) {
-		IsChecked = !IsChecked;
 		base.OnClick(args);
+		IsChecked = !IsChecked;
 	}
 }
 
