@@ -60,6 +60,8 @@ namespace UnityEngine {
 			SetScreen(720, 1280);
 			Platform = RuntimePlatform.Android;
 			Application.targetFrameRate = -1;
+			// Seeded the same on every start, so that an input file replays the same game.
+			Random.rng = new System.Random(0);
 			PlayerPrefs.Load();
 		}
 

@@ -122,7 +122,7 @@ namespace UnityEngine {
 	}
 
 	public static class Random {
-		static System.Random rng = new System.Random();
+		internal static System.Random rng = new System.Random();
 		// Integer form excludes max (Unity's rule); float form includes both ends.
 		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
 		public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
