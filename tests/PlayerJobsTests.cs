@@ -1,60 +1,11 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 // The game's start-up jobs run as the Player hosts them: its scenes, its input lines.
-public class PlayerJobsTests : IDisposable
+public class PlayerJobsTests : PlayerRun
 {
-	readonly List<string> folders = new List<string>();
-	readonly StringWriter output = new StringWriter();
-	Commands commands;
-
-	public void Dispose()
-	{
-		Host.Reset();
-		foreach (string folder in folders) {
-			Directory.Delete(folder, true);
-		}
-	}
-
-	string NewFolder()
-	{
-		string folder = Path.Combine(Path.GetTempPath(), "player-tests", Guid.NewGuid().ToString("N"));
-		folders.Add(folder);
-		return folder;
-	}
-
-	// A run of the game on a data folder: the downloading scene, then the map.
-	void Start(string folder, string cloud = null)
-	{
-		Scenes.Setup(folder, null, null, cloud);
-		Scenes.Start();
-		commands = new Commands(output);
-	}
-
-	// The first run enters level 1 by itself; this leaves it for the map.
-	void ToMap()
-	{
-		Run("wait 3", "tap ScenesManager OpenPause", "tap Pause Quit", "wait 1", "tap LevelFailed ClosePanel", "wait 1");
-	}
-
-	void Run(params string[] lines)
-	{
-		foreach (string line in lines) {
-			commands.Run(line);
-		}
-	}
-
-	static string Top()
-	{
-		BFManagedControl top = Scenes.Roots.SelectMany(r => r.GetComponentsInChildren<BFManagedControl>())
-			.OrderByDescending(m => m.GetComponent<dfControl>().ZOrder).First();
-		return top.Name;
-	}
-
 	[Fact]
 	public void FirstRunGoesFromTheDownloadToLevelOne()
 	{

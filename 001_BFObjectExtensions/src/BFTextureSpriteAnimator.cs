@@ -58,6 +58,7 @@ public class BFTextureSpriteAnimator : MonoBehaviour {
 				frame = 0;
 			} else {
 				playing = false;
+				frame--;
 			}
 			
 		}

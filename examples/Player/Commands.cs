@@ -198,8 +198,9 @@ public class Commands {
 				if (at != null) s.WriteLine("  avatar at node " + at.name);
 			}
 		foreach (BFFriendPortrait f in Scenes.Map.GetComponentsInChildren<BFFriendPortrait>()) {
+			Vector3 offset = f.transform.parent.GetComponent<PZRegionController>().FriendAvatarOffset();
 			BFLevelNode at = f.transform.parent.GetComponentsInChildren<BFLevelNode>(true)
-				.OrderBy(n => (n.RelativePosition - f.GetComponent<dfControl>().RelativePosition).magnitude).FirstOrDefault();
+				.OrderBy(n => (n.RelativePosition + offset - f.GetComponent<dfControl>().RelativePosition).magnitude).FirstOrDefault();
 			s.WriteLine("  friends " + string.Join(" ", f.friendIds.ToArray()) + " at node " + (at != null ? at.name : "?"));
 		}
 	}

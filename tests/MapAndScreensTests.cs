@@ -1,0 +1,165 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The world map, the tutorial, the pause, the pre-game and result screens, the requests' select-all,
+// the art loaders, the small display components and the analytics, as the Player hosts them.
+public class MapAndScreensTests : PlayerRun
+{
+	static string Regions()
+	{
+		return string.Join(" ", Scenes.MapScroll.Controls.Select(r => r.name.Replace("(Clone)", "")));
+	}
+
+	[Fact]
+	public void TheMapHoldsTheRegionsAroundTheLevelAndLoadsOthersWhileScrolling()
+	{
+		Start(NewFolder());
+		ToMap();
+		Assert.Equal("Region5 Region4 Region3 Region2 Region1", Regions());
+		Run("scroll 4250", "wait 1");
+		Assert.Equal("Region7 Region6 Region5 Region4 Region3", Regions());
+		Run("scroll -6000", "wait 1");
+		Assert.Equal("Region5 Region4 Region3 Region2 Region1", Regions());
+		Assert.Contains("avatar at node 1", commands.Screen());
+	}
+
+	[Fact]
+	public void FriendsStandOnTheirLevelsNodesAndTheMapsEndIsLocked()
+	{
+		Start(NewFolder());
+		ToMap();
+		Assert.DoesNotContain("friends", commands.Screen());
+		Run("tap ScenesManager OpenRequests", "wait 0.5", "tap Requests ClosePanel", "wait 0.5");
+		string screen = commands.Screen();
+		Assert.Contains("friends 1001 at node 2", screen);
+		Assert.Contains("friends 1002 1003 at node 3", screen);
+		Assert.Contains("friends 1004 at node 6", screen);
+		Run("tap EndOfWorld OpenPopup", "wait 0.5");
+		Assert.Equal("MessagePopup", Top());
+		Assert.Contains("Title: Area locked", commands.Screen());
+	}
+
+	// win.txt's swaps, which win level 1 on the engine's seeded random numbers.
+	[Fact]
+	public void AWinUnlocksTheNextNodeAndNextTakesTheAvatarThereAndOpensIt()
+	{
+		Start(NewFolder());
+		Run("wait 3", "swap 4 3 4 4", "wait 10", "swap 4 7 4 8", "wait 10", "swap 1 2 0 2", "wait 10", "swap 1 6 0 6", "wait 10");
+		Assert.Equal("Level Complete", Top());
+		string screen = commands.Screen();
+		Assert.Contains("nodes: 1 " + BFPlayer.Instance.starsForLevel(1) + "*, 2 0*, 3 locked", screen);
+		Assert.Contains("avatar at node 1", screen);
+		Run("tap LevelComplete NextLevel", "wait 3");
+		Assert.Equal("Level Start", Top());
+		screen = commands.Screen();
+		Assert.Contains("Title: Level 2", screen);
+		Assert.Contains("avatar at node 2", screen);
+	}
+
+	[Fact]
+	public void LevelOnesTutorialShowsTheSwapAndGoesOnAfterIt()
+	{
+		Start(NewFolder());
+		Run("wait 3");
+		PZTutorialController tutorial = Scenes.Board.GetComponent<PZTutorialController>();
+		Assert.True(tutorial.tutorialPanel.gameObject.activeSelf);
+		Assert.Equal(Language.Get("Tutorial_1_1"), tutorial.mainLabel.Text);
+		Assert.Equal(121, tutorial.tileOverlays.Count);
+		Run("swap 4 3 4 4", "wait 10");
+		Assert.Equal(Language.Get("Tutorial_1_2"), tutorial.mainLabel.Text);
+		Assert.True(tutorial.closeTutorialButton.gameObject.activeSelf);
+		Run("tap GameplayBoard CloseTutorial");
+		Assert.False(tutorial.tutorialPanel.gameObject.activeSelf);
+		Assert.Empty(tutorial.tileOverlays);
+	}
+
+	[Fact]
+	public void PauseStopsTimeContinueResumesAndRestartStartsTheLevelAgain()
+	{
+		Start(NewFolder());
+		Run("wait 3", "swap 4 3 4 4", "wait 10", "tap ScenesManager OpenPause", "wait 1");
+		Assert.Equal(0f, Time.timeScale);
+		Run("tap Pause Continue", "wait 0.5");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal("Gameplay", Top());
+		Assert.Equal(9, Scenes.Board.level.maxMoves);
+		Run("tap ScenesManager OpenPause", "tap Pause Restart", "wait 4");
+		Assert.Equal("Gameplay", Top());
+		Assert.Equal(10, Scenes.Board.level.maxMoves);
+		Assert.Equal(0, Scenes.Board.level.points);
+		Assert.Equal(3, BFPlayer.Instance.energy);
+	}
+
+	[Fact]
+	public void PreGameStartGivesWayToPlayAndLevelFailedsReplayPlaysAgain()
+	{
+		Start(NewFolder());
+		Assert.False(Scenes.Board.InputEnabled);
+		Run("wait 3");
+		Assert.Equal("Gameplay", Top());
+		Assert.True(Scenes.Board.InputEnabled);
+		Run("tap ScenesManager OpenPause", "tap Pause Quit", "wait 1", "tap LevelFailed Replay", "wait 4");
+		Assert.Equal("Gameplay", Top());
+		Assert.True(Scenes.Board.InputEnabled);
+		Assert.Equal(3, BFPlayer.Instance.energy);
+	}
+
+	[Fact]
+	public void SelectAllChecksEveryRequestAndAcceptTakesThemAll()
+	{
+		Start(NewFolder());
+		ToMap();
+		Run("tap ScenesManager OpenRequests", "wait 0.5", "check Requests/SelectAll on");
+		Assert.All(Scenes.Roots.SelectMany(r => r.GetComponentsInChildren<PZRequestCellController>()), c => Assert.True(c.selectedCheckbox.IsChecked));
+		Run("tap Requests HandleAcceptAll", "wait 0.5");
+		Assert.Empty(BFFacebook.SharedInstance.requests);
+		Assert.Equal(5, BFPlayer.Instance.energy);
+	}
+
+	// The bundles' address is not on this machine: the atlas comes from its copy in Resources, and
+	// a bundle without one is asked for again after each offline error.
+	[Fact]
+	public void TheAtlasLoadsFromResourcesAndAMissingBundleIsRetriedOffline()
+	{
+		Start(NewFolder());
+		dfAtlas atlas = Commands.Find("Atlas").GetComponent<dfAtlas>();
+		Assert.NotNull(atlas.Replacement);
+		Assert.NotNull(atlas["node_locked"]);
+		var loader = new BFAssetBundleLoader();
+		Scenes.Manager.StartCoroutine(loader.LoadBundle<Sprite>("Missing", 1));
+		Run("wait 0.5");
+		Assert.Null(loader.Obj);
+		Assert.True(Host.Log.Count(l => l.Contains("Could not resolve host: bundles.example")) > 1);
+	}
+
+	[Fact]
+	public void TheSmallDisplayComponentsDoTheirWork()
+	{
+		Start(NewFolder());
+		Assert.Equal(0.84375f, Camera.main.rect.height, 4);
+		Assert.Equal(0.078125f, Camera.main.rect.y, 4);
+		Run("wait 3");
+		Transform spinner = Scenes.Manager.LoadingPopup.GetComponent<PZLoadingPopup>().spiner.transform;
+		Quaternion before = spinner.rotation;
+		Run("wait 1");
+		Assert.Equal(before, spinner.rotation);
+		Run("tap ScenesManager OpenPause", "tap Pause Quit", "wait 1", "tap LevelFailed ClosePanel", "wait 1");
+		Assert.NotEqual(before, spinner.rotation);
+		string screen = commands.Screen();
+		Assert.DoesNotContain("Loading...", screen);
+		Assert.Contains("Version: Version " + new CurrentBundleVersion().version, screen);
+		Assert.Contains("GUI: 33.3 ms (30 fps)", screen);
+		Run("tap MainMenu ToggleMenu", "wait 0.5", "tap MainMenu ToggleMenu", "wait 0.5");
+		Assert.DoesNotContain("(Settings)", commands.Screen());
+	}
+
+	[Fact]
+	public void PlayingAndAPowerUpPressAndPurchaseAreLoggedAsEvents()
+	{
+		Start(NewFolder());
+		Run("wait 3", "tap ClearRows performAction", "wait 0.5", "tap PowerUpPanel BtnPressed");
+		string[] events = Host.Log.Where(l => l.StartsWith("[PZEvent] ")).Select(l => l.Substring(10)).ToArray();
+		Assert.Equal(new[] { "Map.UseEnergy", "Board.PressedPowerUp", "Board.Level1.Purchased.Banana", "Board.Purchased.Banana" }, events);
+	}
+}

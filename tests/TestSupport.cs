@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+// A run of the game as the Player hosts it: its scenes on a fresh data folder, its input lines.
+public abstract class PlayerRun : IDisposable
+{
+	readonly List<string> folders = new List<string>();
+	readonly StringWriter output = new StringWriter();
+	protected Commands commands;
+
+	public void Dispose()
+	{
+		Host.Reset();
+		foreach (string folder in folders) {
+			Directory.Delete(folder, true);
+		}
+	}
+
+	protected string NewFolder()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "player-tests", Guid.NewGuid().ToString("N"));
+		folders.Add(folder);
+		return folder;
+	}
+
+	// A run of the game on a data folder: the downloading scene, then the map.
+	protected void Start(string folder, string cloud = null)
+	{
+		Scenes.Setup(folder, null, null, cloud);
+		Scenes.Start();
+		commands = new Commands(output);
+	}
+
+	// The first run enters level 1 by itself; this leaves it for the map.
+	protected void ToMap()
+	{
+		Run("wait 3", "tap ScenesManager OpenPause", "tap Pause Quit", "wait 1", "tap LevelFailed ClosePanel", "wait 1");
+	}
+
+	protected void Run(params string[] lines)
+	{
+		foreach (string line in lines) {
+			commands.Run(line);
+		}
+	}
+
+	protected static string Top()
+	{
+		BFManagedControl top = Scenes.Roots.SelectMany(r => r.GetComponentsInChildren<BFManagedControl>())
+			.OrderByDescending(m => m.GetComponent<dfControl>().ZOrder).First();
+		return top.Name;
+	}
+}
