@@ -48,12 +48,14 @@ public class MapAndScreensTests : PlayerRun
 		Run("wait 3", "swap 4 3 4 4", "wait 10", "swap 4 7 4 8", "wait 10", "swap 1 2 0 2", "wait 10", "swap 1 6 0 6", "wait 10");
 		Assert.Equal("Level Complete", Top());
 		string screen = commands.Screen();
-		Assert.Contains("nodes: 1 " + BFPlayer.Instance.starsForLevel(1) + "*, 2 0*, 3 locked", screen);
+		// The new node waits, locked, for the avatar to arrive and unlock it.
+		Assert.Contains("nodes: 1 " + BFPlayer.Instance.starsForLevel(1) + "*, 2 locked, 3 locked", screen);
 		Assert.Contains("avatar at node 1", screen);
 		Run("tap LevelComplete NextLevel", "wait 3");
 		Assert.Equal("Level Start", Top());
 		screen = commands.Screen();
 		Assert.Contains("Title: Level 2", screen);
+		Assert.Contains("2 0*, 3 locked", screen);
 		Assert.Contains("avatar at node 2", screen);
 	}
 

@@ -194,7 +194,12 @@ public class PZBoardController : MonoBehaviour {
 	public void FinishedPreGameWin() {
 		BFPlayer player = BFPlayer.Instance;
 		level.highscore = level.points > player.scoreForLevel(player.currentLevel);
+		int topLevel = player.topUnlockedLevel;
 		player.winCurrentLevelWith(level.stars(), level.points);
+		if (player.topUnlockedLevel > topLevel) {
+			// The new node shows locked until the avatar reaches it and plays its unlock effect.
+			BFScenesManager.SharedInstance.GetControl("Map").GetComponent<PZMapController>().TemporalLockNode();
+		}
 		BFScenesManager.SharedInstance.LeaveGameplay(level);
 	}
 
