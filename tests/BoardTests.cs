@@ -9,42 +9,18 @@ using Xunit;
 // first run enters level 1 by itself; a test paints the blocks it needs over that board (colours
 // 0 to 4 in a pattern with no line and no swap, so that only the test's own lines clear), then
 // swaps through the board's input.
-public class BoardTests : IDisposable
+public class BoardTests : PlayerRun
 {
 	const LevelBlockType FIVE = LevelBlockType.basic_6;
-	readonly string folder = Path.Combine(Path.GetTempPath(), "board-tests", Guid.NewGuid().ToString("N"));
-	readonly StringWriter output = new StringWriter();
-	Commands commands;
 
 	public BoardTests()
 	{
-		Scenes.Setup(folder);
-		Scenes.Start();
-		commands = new Commands(output);
+		Start(NewFolder());
 		Run("wait 3");
-	}
-
-	public void Dispose()
-	{
-		Host.Reset();
-		Directory.Delete(folder, true);
 	}
 
 	static PZBoardController Board { get { return Scenes.Board; } }
 	static PZLevel Level { get { return Scenes.Board.level; } }
-
-	void Run(params string[] lines)
-	{
-		foreach (string line in lines) {
-			commands.Run(line);
-		}
-	}
-
-	static string Top()
-	{
-		return Scenes.Roots.SelectMany(r => r.GetComponentsInChildren<BFManagedControl>())
-			.OrderByDescending(m => m.GetComponent<dfControl>().ZOrder).First().Name;
-	}
 
 	static PZLevelBlockController At(int r, int c)
 	{
