@@ -64,11 +64,19 @@ public class BoardTests : PlayerRun
 		Run("swap 1 2 0 2", "wait 8");
 	}
 
+	// A line played with six moves left: at five, the more-moves button slides in.
+	void FiveMovesLeft()
+	{
+		PaintRowLine(FIVE);
+		Level.maxMoves = 6;
+		SwapRowLine();
+	}
+
 	// Another level, entered through the pause's restart.
 	void Play(int level)
 	{
 		BFPlayer.Instance.currentLevel = level;
-		Run("tap ScenesManager OpenPause", "tap Pause Restart", "wait 4");
+		Run("tap Gameplay OpenPause", "tap Pause Restart", "wait 4");
 	}
 
 	static bool Gone(PZLevelBlockController block)
@@ -325,8 +333,9 @@ public class BoardTests : PlayerRun
 		Assert.NotEqual(before.Cast<PZLevelBlockController>(), Board.levelBlocks.Cast<PZLevelBlockController>());
 		Assert.True(Board.HasPossibleMove());
 
+		FiveMovesLeft();
 		Run("tap MoreMoves performAction", "wait 0.5", "tap PowerUpPanel BtnPressed", "wait 0.5", "tap PowerUpPanel BtnPressed", "wait 1");
-		Assert.Equal(15, Level.maxMoves);
+		Assert.Equal(10, Level.maxMoves);
 		Assert.Equal(275 - 60 - 18 - 72, BFPlayer.Instance.coins);
 		Assert.True(Board.InputEnabled);
 	}
@@ -334,6 +343,7 @@ public class BoardTests : PlayerRun
 	[Fact]
 	public void ABoardWithNoSwapIsShuffled()
 	{
+		FiveMovesLeft();
 		Paint();
 		Set(7, 8, LevelBlockType.basic_4);
 		Assert.False(Board.HasPossibleMove());

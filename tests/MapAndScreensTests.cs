@@ -30,7 +30,7 @@ public class MapAndScreensTests : PlayerRun
 		Start(NewFolder());
 		ToMap();
 		Assert.DoesNotContain("friends", commands.Screen());
-		Run("tap ScenesManager OpenRequests", "wait 0.5", "tap Requests ClosePanel", "wait 0.5");
+		Run("tap BottomPanel OpenRequests", "wait 0.5", "tap Requests ClosePanel", "wait 0.5");
 		string screen = commands.Screen();
 		Assert.Contains("friends 1001 at node 2", screen);
 		Assert.Contains("friends 1002 1003 at node 3", screen);
@@ -71,7 +71,7 @@ public class MapAndScreensTests : PlayerRun
 		Run("swap 4 3 4 4", "wait 10");
 		Assert.Equal(Language.Get("Tutorial_1_2"), tutorial.mainLabel.Text);
 		Assert.True(tutorial.closeTutorialButton.gameObject.activeSelf);
-		Run("tap GameplayBoard CloseTutorial");
+		Run("tap Gameplay CloseTutorial");
 		Assert.False(tutorial.tutorialPanel.gameObject.activeSelf);
 		Assert.Empty(tutorial.tileOverlays);
 	}
@@ -80,13 +80,13 @@ public class MapAndScreensTests : PlayerRun
 	public void PauseStopsTimeContinueResumesAndRestartStartsTheLevelAgain()
 	{
 		Start(NewFolder());
-		Run("wait 3", "swap 4 3 4 4", "wait 10", "tap ScenesManager OpenPause", "wait 1");
+		Run("wait 3", "swap 4 3 4 4", "wait 10", "tap Gameplay OpenPause", "wait 1");
 		Assert.Equal(0f, Time.timeScale);
 		Run("tap Pause Continue", "wait 0.5");
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal("Gameplay", Top());
 		Assert.Equal(9, Scenes.Board.level.maxMoves);
-		Run("tap ScenesManager OpenPause", "tap Pause Restart", "wait 4");
+		Run("tap Gameplay OpenPause", "tap Pause Restart", "wait 4");
 		Assert.Equal("Gameplay", Top());
 		Assert.Equal(10, Scenes.Board.level.maxMoves);
 		Assert.Equal(0, Scenes.Board.level.points);
@@ -101,7 +101,7 @@ public class MapAndScreensTests : PlayerRun
 		Run("wait 3");
 		Assert.Equal("Gameplay", Top());
 		Assert.True(Scenes.Board.InputEnabled);
-		Run("tap ScenesManager OpenPause", "tap Pause Quit", "wait 1", "tap LevelFailed Replay", "wait 4");
+		Run("tap Gameplay OpenPause", "tap Pause Quit", "wait 1", "tap LevelFailed Replay", "wait 4");
 		Assert.Equal("Gameplay", Top());
 		Assert.True(Scenes.Board.InputEnabled);
 		Assert.Equal(3, BFPlayer.Instance.energy);
@@ -112,7 +112,7 @@ public class MapAndScreensTests : PlayerRun
 	{
 		Start(NewFolder());
 		ToMap();
-		Run("tap ScenesManager OpenRequests", "wait 0.5", "check Requests/SelectAll on");
+		Run("tap BottomPanel OpenRequests", "wait 0.5", "check Requests/SelectAll on");
 		Assert.All(Scenes.Roots.SelectMany(r => r.GetComponentsInChildren<PZRequestCellController>()), c => Assert.True(c.selectedCheckbox.IsChecked));
 		Run("tap Requests HandleAcceptAll", "wait 0.5");
 		Assert.Empty(BFFacebook.SharedInstance.requests);
@@ -146,7 +146,7 @@ public class MapAndScreensTests : PlayerRun
 		Quaternion before = spinner.rotation;
 		Run("wait 1");
 		Assert.Equal(before, spinner.rotation);
-		Run("tap ScenesManager OpenPause", "tap Pause Quit", "wait 1", "tap LevelFailed ClosePanel", "wait 1");
+		Run("tap Gameplay OpenPause", "tap Pause Quit", "wait 1", "tap LevelFailed ClosePanel", "wait 1");
 		Assert.NotEqual(before, spinner.rotation);
 		string screen = commands.Screen();
 		Assert.DoesNotContain("Loading...", screen);

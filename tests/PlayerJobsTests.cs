@@ -22,7 +22,7 @@ public class PlayerJobsTests : PlayerRun
 	public void QuittingTheLevelFailsItAndTheMapOpensLevelStart()
 	{
 		Start(NewFolder());
-		Run("wait 3", "tap ScenesManager OpenPause", "tap Pause Quit", "wait 1");
+		Run("wait 3", "tap Gameplay OpenPause", "tap Pause Quit", "wait 1");
 		Assert.Equal("Level Failed", Top());
 		Run("tap LevelFailed ClosePanel", "wait 1");
 		Assert.Equal("Map", Top());
@@ -63,7 +63,7 @@ public class PlayerJobsTests : PlayerRun
 	{
 		Start(NewFolder());
 		ToMap();
-		Run("tap ScenesManager OpenOffer", "wait 0.5", "tap Offer PurchaseOffer", "wait 0.5");
+		Run("tap MainMenu ToggleMenu", "wait 0.5", "tap MainMenu OpenOffer", "wait 0.5", "tap Offer PurchaseOffer", "wait 0.5");
 		Assert.Equal("Store", Top());
 		Assert.Equal(75, BFPlayer.Instance.coins);
 	}
@@ -73,7 +73,7 @@ public class PlayerJobsTests : PlayerRun
 	{
 		Start(NewFolder());
 		ToMap();
-		Run("tap ScenesManager OpenRequests", "wait 0.5");
+		Run("tap BottomPanel OpenRequests", "wait 0.5");
 		Assert.Contains("Message: Ann sent you energy!", commands.Screen());
 		Run("check Requests/List/RequestCellPanel(Clone)/Selected on", "tap Requests HandleAcceptAll", "wait 0.5");
 		Assert.Equal(5, BFPlayer.Instance.energy);
@@ -85,7 +85,7 @@ public class PlayerJobsTests : PlayerRun
 	{
 		Start(NewFolder());
 		ToMap();
-		Run("tap ScenesManager OpenSettings", "wait 0.5", "check Settings/Sound off", "check Settings/Music off", "check Settings/Notifications off");
+		Run("tap MainMenu ToggleMenu", "wait 0.5", "tap MainMenu OpenSettings", "wait 0.5", "check Settings/Sound off", "check Settings/Music off", "check Settings/Notifications off");
 		Assert.False(BFPlayer.Instance.soundsEnabled);
 		Assert.Equal(0f, Scenes.Map.GetComponent<AudioSource>().volume);
 		Assert.False(BFNotificationsManager.isNotificationEnabled());
@@ -106,7 +106,7 @@ public class PlayerJobsTests : PlayerRun
 	{
 		Start(NewFolder());
 		ToMap();
-		Run("tap ScenesManager OpenRequests", "wait 0.5", "tap Requests ClosePanel", "wait 0.5");
+		Run("tap BottomPanel OpenRequests", "wait 0.5", "tap Requests ClosePanel", "wait 0.5");
 		EtceteraAndroid.scheduledNotifications.Clear();
 		BFFacebook.SharedInstance.requests.Clear();
 		Run("pause");

@@ -37,7 +37,7 @@ public abstract class PlayerRun : IDisposable
 	// The first run enters level 1 by itself; this leaves it for the map.
 	protected void ToMap()
 	{
-		Run("wait 3", "tap ScenesManager OpenPause", "tap Pause Quit", "wait 1", "tap LevelFailed ClosePanel", "wait 1");
+		Run("wait 3", "tap Gameplay OpenPause", "tap Pause Quit", "wait 1", "tap LevelFailed ClosePanel", "wait 1");
 	}
 
 	protected void Run(params string[] lines)

@@ -27,7 +27,7 @@ public class Commands {
 			switch (a[0]) {
 			case "quit": return false;
 			case "wait": Host.Run(F(a[1])); break;
-			case "tap": Tap(a[1], a[2], a.Skip(3).ToArray()); break;
+			case "tap": Tap(a[1], a[2]); break;
 			case "check": Check(a[1], a[2] == "on"); break;
 			case "node": Node(a[1]); break;
 			case "scroll": Scroll(F(a[1])); break;
@@ -40,6 +40,8 @@ public class Commands {
 			}
 		} catch (IndexOutOfRangeException) {
 			output.WriteLine("missing argument");
+		} catch (InvalidOperationException e) {
+			output.WriteLine("refused: " + e.Message);
 		} catch (Exception e) {
 			output.WriteLine("error: " + (e is TargetInvocationException ? e.InnerException : e));
 		}
@@ -93,22 +95,28 @@ public class Commands {
 		return go;
 	}
 
-	void Tap(string path, string method, string[] args) {
-		GameObject go = Reachable(path);
-		foreach (MonoBehaviour b in go.GetComponentsInChildren<MonoBehaviour>()) {
-			MethodInfo m = b.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-				.FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
-			if (m == null) continue;
-			object[] values = m.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
-			m.Invoke(b, values);
-			Host.Frame();
-			return;
-		}
-		throw new ArgumentException("no " + method + " on " + path);
+	// Why a touch can't press the control (null when it can): it must be shown, on screen and enabled.
+	static string Unpressable(dfControl c) {
+		if (!c.gameObject.activeInHierarchy || !c.IsVisible) return "hidden";
+		if (OffScreen(c)) return "off screen";
+		return c.IsEnabled ? null : "disabled";
+	}
+
+	// Presses a control under OBJECT whose Click the scene binds to METHOD, as a touch does.
+	void Tap(string path, string method) {
+		GameObject go = Find(path);
+		if (go == null) throw new ArgumentException(path + " not found");
+		List<dfControl> buttons = go.GetComponentsInChildren<dfEventBinding>(true)
+			.Where(b => b.EventName == "Click" && b.MethodName == method).Select(b => (dfControl)b.Source).ToList();
+		if (buttons.Count == 0) throw new InvalidOperationException("no button for " + method + " on " + path);
+		dfControl button = buttons.FirstOrDefault(b => Unpressable(b) == null) ?? buttons[0];
+		if (Unpressable(button) != null) throw new InvalidOperationException(path + "'s " + method + " button is " + Unpressable(button));
+		Scenes.Click(button);
 	}
 
 	void Check(string path, bool on) {
 		dfCheckbox box = Reachable(path).GetComponentInChildren<dfCheckbox>();
+		if (Unpressable(box) != null) throw new InvalidOperationException(path + " is " + Unpressable(box));
 		if (box.IsChecked != on) Scenes.Click(box);
 	}
 
