@@ -130,6 +130,18 @@ public class BoardTests : PlayerRun
 	}
 
 	[Fact]
+	public void PreGameOversCloseAfterAStoreVisitFailsTheLevel()
+	{
+		PaintRowLine(FIVE);
+		Level.maxMoves = 1;
+		SwapRowLine();
+		Run("tap PreGameOver BuyMoves", "wait 1", "tap Store ClosePanel", "wait 20");
+		Assert.Equal("PreGameOver", Top());
+		Run("tap PreGameOver FinishedTween", "wait 1");
+		Assert.Equal("Level Failed", Top());
+	}
+
+	[Fact]
 	public void MovesBoughtInPreGameOverResumePlay()
 	{
 		BFPlayer.Instance.receiveCoins(100);
@@ -324,6 +336,7 @@ public class BoardTests : PlayerRun
 		Assert.True(Gone(inRow) && Gone(inColumn));
 		Assert.False(Gone(away));
 		Assert.Equal(0, BFPlayer.Instance.clearRowsEffectCount);
+		Assert.False(Commands.Find("ClearRows").GetComponent<PZPowerupButton>().countLabel.gameObject.activeInHierarchy);
 
 		Paint();
 		PZLevelBlockController[,] before = (PZLevelBlockController[,])Board.levelBlocks.Clone();

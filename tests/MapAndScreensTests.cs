@@ -114,6 +114,12 @@ public class MapAndScreensTests : PlayerRun
 		ToMap();
 		Run("tap BottomPanel OpenRequests", "wait 0.5", "check Requests/SelectAll on");
 		Assert.All(Scenes.Roots.SelectMany(r => r.GetComponentsInChildren<PZRequestCellController>()), c => Assert.True(c.selectedCheckbox.IsChecked));
+		// Select-all follows the single boxes both ways.
+		dfCheckbox selectAll = Commands.Find("Requests/SelectAll").GetComponent<dfCheckbox>();
+		Run("check Requests/List/RequestCellPanel(Clone)/Selected off");
+		Assert.False(selectAll.IsChecked);
+		Run("check Requests/List/RequestCellPanel(Clone)/Selected on");
+		Assert.True(selectAll.IsChecked);
 		Run("tap Requests HandleAcceptAll", "wait 0.5");
 		Assert.Empty(BFFacebook.SharedInstance.requests);
 		Assert.Equal(5, BFPlayer.Instance.energy);

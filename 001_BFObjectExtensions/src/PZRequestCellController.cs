@@ -20,10 +20,21 @@ public class PZRequestCellController : MonoBehaviour {
 		messageLabel.Text = rqst.message;
 	}
 
+	bool clicked;
+
 	/// <summary>
-	/// Bound by the scene to selectedCheckbox's Click, which the player alone raises.
+	/// Bound by the scene to selectedCheckbox's Click, which the player alone raises, before the box flips.
+	/// </summary>
+	public void HandleCheckboxClicked() {
+		clicked = true;
+	}
+
+	/// <summary>
+	/// Bound by the scene to selectedCheckbox's CheckChanged: tells the list of the player's flips only.
 	/// </summary>
 	public void HandleCheckboxChanged() {
+		if (!clicked) return;
+		clicked = false;
 		this.Changed(checkboxChanged);
 	}
 }

@@ -461,6 +461,7 @@ public static class Scenes {
 		c.radialSprite = Ctl<dfRadialSprite>(p, "Timer", 270, 180, 100, 100);
 		c.button = Button(p, "Buy", "", c, "BuyMoves", 170, 450, 300);
 		Button(p, "BuyCoins", "+", c, "BuyCoins", 500, 30, 60, 60);
+		Button(p, "Close", "X", c, "FinishedTween", p.Width - 80, 10, 70, 70);
 		return p;
 	}
 
@@ -681,7 +682,7 @@ public static class Scenes {
 		pb.counterNotReadyBgSprite = Sprite(b, "NotReady", "counter_not_ready", 80, 0, 40, 40);
 		pb.plusSprite = Sprite(b, "Plus", "plus", 80, 0, 40, 40);
 		pb.powerUpIconSprite = Sprite(b, "Icon", "icon_powerup", 20, 20, 80, 80);
-		pb.countLabel = Label(b, "Count", "", 80, 0, 40, 40);
+		pb.countLabel = Label(pb.counterReadyBgSprite, "Count", "", 0, 0, 40, 40);
 		pb.radialSprite = Ctl<dfRadialSprite>(b, "Recharge", 0, 0, 120, 110);
 		Bind(b, "Click", pb, "performAction");
 		return effect;
@@ -772,7 +773,8 @@ public static class Scenes {
 			c.selectedCheckbox = Checkbox(c, "Selected", 20, 20);
 			c.nameLabel = Label(c, "Name", "", 100, 10, 480);
 			c.messageLabel = Label(c, "Message", "", 100, 50, 480);
-			Bind(c.selectedCheckbox, "Click", c, "HandleCheckboxChanged");
+			Bind(c.selectedCheckbox, "Click", c, "HandleCheckboxClicked");
+			Bind(c.selectedCheckbox, "CheckChanged", c, "HandleCheckboxChanged");
 			return c;
 		});
 		foreach (string path in new[] { "GafAnims/", "GafAnimsSD/" })
