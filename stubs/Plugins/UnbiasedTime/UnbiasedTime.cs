@@ -1,5 +1,6 @@
-// Stand-in for the UnbiasedTime plugin: answers the device clock (not the plugin itself).
+// Stand-in for the UnbiasedTime plugin: answers the device clock, which runs on from the run's start with the host's time (not the plugin itself).
 using System;
+using UnityEngine;
 
 public class UnbiasedTime {
 	static UnbiasedTime instance;
@@ -12,6 +13,6 @@ public class UnbiasedTime {
 	}
 
 	public DateTime Now() {
-		return DateTime.Now;
+		return Host.StartClock.AddSeconds(Time.realtimeSinceStartup);
 	}
 }
