@@ -94,6 +94,17 @@ public class MapAndScreensTests : PlayerRun
 	}
 
 	[Fact]
+	public void RestartWithNoEnergyShowsItsMessageUnderThePauseAndTheMessageCloses()
+	{
+		Start(NewFolder());
+		BFPlayer.Instance.removeEnergy(4);
+		Run("wait 3", "tap ScenesManager OpenPause", "tap Pause Restart", "wait 1");
+		Assert.Equal("MessagePopup", Top());
+		Run("tap MessagePopup Close", "wait 1");
+		Assert.Equal("Pause", Top());
+	}
+
+	[Fact]
 	public void PreGameStartGivesWayToPlayAndLevelFailedsReplayPlaysAgain()
 	{
 		Start(NewFolder());

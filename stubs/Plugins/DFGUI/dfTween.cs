@@ -26,7 +26,7 @@ public abstract class dfTweenPlayableBase : MonoBehaviour {
 }
 
 /// <summary>
-/// Moves a member of Target from StartValue to EndValue over Length seconds of game time (Time.deltaTime,
+/// Moves a member of Target from StartValue to EndValue over Length seconds of real time (Time.realtimeSinceStartup,
 /// driven by Update), after StartDelay; Play puts the start value at once. Target null means the
 /// dfControl on this GameObject; MemberName null means the tween's default member (a property or field).
 /// Once ends with the end value and completes; Loop and PingPong repeat until stopped.
@@ -38,7 +38,7 @@ public abstract class dfTweenComponentBase : dfTweenPlayableBase {
 	public float StartDelay;
 	public dfTweenLoopType LoopType;
 	bool playing, reverse;
-	float elapsed;
+	float elapsed, last;
 
 	public override bool IsPlaying { get { return playing; } }
 
@@ -46,6 +46,7 @@ public abstract class dfTweenComponentBase : dfTweenPlayableBase {
 		playing = true;
 		reverse = false;
 		elapsed = 0f;
+		last = Time.realtimeSinceStartup;
 		apply(0f);
 	}
 
@@ -53,7 +54,8 @@ public abstract class dfTweenComponentBase : dfTweenPlayableBase {
 
 	void Update() {
 		if (!playing) return;
-		elapsed += Time.deltaTime;
+		elapsed += Time.realtimeSinceStartup - last;
+		last = Time.realtimeSinceStartup;
 		if (elapsed < StartDelay) return;
 		float t = Length > 0f ? (elapsed - StartDelay) / Length : 1f;
 		if (t < 1f) {
