@@ -48,6 +48,15 @@ public class PlayerJobsTests : PlayerRun
 	}
 
 	[Fact]
+	public void AMissingCatalogueShowsTheStoreIsNotAvailable()
+	{
+		Start(NewFolder(), null, "/nonexistent.json");
+		ToMap();
+		Assert.Equal("MessagePopup", Top());
+		Assert.Contains("The store is not available", commands.Screen());
+	}
+
+	[Fact]
 	public void TheRefillBuysFiveEnergyForThirtySixCoins()
 	{
 		Start(NewFolder());

@@ -27,9 +27,9 @@ public abstract class PlayerRun : IDisposable
 	}
 
 	// A run of the game on a data folder: the downloading scene, then the map.
-	protected void Start(string folder, string cloud = null)
+	protected void Start(string folder, string cloud = null, string billing = null)
 	{
-		Scenes.Setup(folder, null, null, cloud);
+		Scenes.Setup(folder, null, billing, cloud);
 		Scenes.Start();
 		commands = new Commands(output);
 	}

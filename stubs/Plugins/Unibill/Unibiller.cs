@@ -38,19 +38,34 @@ public static class Unibiller {
 
 	static readonly Dictionary<string, int> purchaseCounts = new Dictionary<string, int>();
 
-	public static bool Initialised { get; private set; }
+	static UnibillerReport report;
+
+	/// <summary>
+	/// True from the ready report until the app restarts (the host clears every object).
+	/// </summary>
+	public static bool Initialised { get { return report != null && report.done; } }
 	public static PurchasableItem[] AllPurchasableItems { get; private set; }
 
 	/// <summary>
-	/// Reads the catalogue and reports ready; a missing catalogue file reports a critical error.
+	/// Reads the catalogue and reports ready on the next frame, as the store answers later; a missing
+	/// or unreadable catalogue file reports a critical error.
 	/// </summary>
 	public static void Initialise() {
 		UnibillState state = UnibillState.CRITICAL_ERROR;
 		if (File.Exists(CatalogueFile)) {
-			AllPurchasableItems = JsonConvert.DeserializeObject<PurchasableItem[]>(File.ReadAllText(CatalogueFile));
-			state = UnibillState.SUCCESS;
+			try {
+				AllPurchasableItems = JsonConvert.DeserializeObject<PurchasableItem[]>(File.ReadAllText(CatalogueFile));
+				state = UnibillState.SUCCESS;
+			} catch (JsonException e) {
+				Debug.Log("Unibill: unreadable catalogue " + CatalogueFile + ": " + e.Message);
+			}
 		}
-		Initialised = true;
+		report = new GameObject("Unibiller").AddComponent<UnibillerReport>();
+		UnityEngine.Object.DontDestroyOnLoad(report.gameObject);
+		report.state = state;
+	}
+
+	internal static void Report(UnibillState state) {
 		Debug.Log("Unibill: initialised (" + state + ")");
 		if (onBillerReady != null) onBillerReady(state);
 	}
@@ -66,6 +81,10 @@ public static class Unibiller {
 	}
 
 	public static void initiatePurchase(string id) {
+		if (GetPurchasableItemById(id) == null) {
+			Debug.Log("Unibill: purchase of " + id + " ignored, not in the catalogue");
+			return;
+		}
 		Debug.Log("Unibill: purchase of " + id + " unpaid, failed");
 		if (onPurchaseFailed != null) onPurchaseFailed(GetPurchasableItemById(id));
 	}
@@ -92,5 +111,20 @@ public static class Unibiller {
 			if (File.Exists(path)) return path;
 		}
 		return relative;
+	}
+}
+
+/// <summary>
+/// A hidden object kept across scene loads that raises Unibiller's ready report on the frame after
+/// Initialise.
+/// </summary>
+public class UnibillerReport : MonoBehaviour {
+	internal UnibillState state;
+	internal bool done;
+
+	void Update() {
+		if (done) return;
+		done = true;
+		Unibiller.Report(state);
 	}
 }
