@@ -14,7 +14,16 @@ namespace UnityGardeFen
 	/// </summary>
 	internal class SFEvent
 	{
-		private static string GUA_URL = "http://www.google-analytics.com/collect";
+		// The address is a setting, as the backend's is: the environment variable GARDEFEN_COLLECT_URL,
+		// the Measurement Protocol's own when it is not set.
+		private const string GUA_URL_SETTING = "GARDEFEN_COLLECT_URL";
+		private static string GUA_URL
+		{
+			get {
+				string url = Environment.GetEnvironmentVariable(GUA_URL_SETTING);
+				return string.IsNullOrEmpty(url) ? "http://www.google-analytics.com/collect" : url;
+			}
+		}
 		private static string GUA_CD_ID = "cd2";
 		private static string GUA_CD_ID_2 = "cd3";
 		private static string NO_OVERFLOW = "__sf_noOverflow";

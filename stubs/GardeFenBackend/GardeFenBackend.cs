@@ -1,4 +1,4 @@
-// Stand-in for the GardeFen backend: serves the experiments of its data file on this machine only.
+// Stand-in for the GardeFen backend: serves the experiments of its data file on this machine only, and prints the analytics hits sent to it.
 using System;
 using System.Globalization;
 using System.IO;
@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 // answers {userId, sessionId, username, mostRecentUpdate, variations} with the variations of the data
 // file updated after "since" (all of them without it); a wrong application id or key is refused
 // with 403 and {"error": ...}. The staging flag is accepted and serves the same data.
+// GET /collect takes a Measurement Protocol hit (the SDK's goals and timings) and prints it.
 public class GardeFenBackend
 {
 	readonly HttpListener listener = new HttpListener();
@@ -68,6 +69,11 @@ public class GardeFenBackend
 	{
 		var query = context.Request.QueryString;
 		JsonObject data = JsonNode.Parse(File.ReadAllText(dataFile)).AsObject();
+		if (context.Request.Url.AbsolutePath == "/collect") {
+			Console.WriteLine("GardeFen backend: hit " + WebUtility.UrlDecode(context.Request.Url.Query.TrimStart('?')));
+			Reply(context.Response, 200, new JsonObject());
+			return;
+		}
 		if (context.Request.Url.AbsolutePath != "/experiments") {
 			Reply(context.Response, 404, new JsonObject { ["error"] = "unknown path" });
 			return;
