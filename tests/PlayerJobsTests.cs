@@ -90,14 +90,17 @@ public class PlayerJobsTests : PlayerRun
 	}
 
 	[Fact]
-	public void TheSettingsSwitchesTurnSoundMusicAndNotificationsOff()
+	public void TheSettingsSwitchesTurnSoundMusicAndNotificationsOffAndARestartKeepsThem()
 	{
-		Start(NewFolder());
+		string folder = NewFolder();
+		Start(folder);
 		ToMap();
 		Run("tap MainMenu ToggleMenu", "wait 0.5", "tap MainMenu OpenSettings", "wait 0.5", "check Settings/Sound off", "check Settings/Music off", "check Settings/Notifications off");
 		Assert.False(BFPlayer.Instance.soundsEnabled);
 		Assert.Equal(0f, Scenes.Map.GetComponent<AudioSource>().volume);
 		Assert.False(BFNotificationsManager.isNotificationEnabled());
+		Start(folder);
+		Assert.False(BFPlayer.Instance.soundsEnabled || BFPlayer.Instance.musicEnabled);
 	}
 
 	[Fact]

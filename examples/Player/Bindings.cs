@@ -32,7 +32,7 @@ public class PropertyBinding : MonoBehaviour {
 
 /// <summary>
 /// The settings panel's switches as the scene binds them: each checkbox shows its setting when the
-/// panel opens, and a change sets it (sound and music on the player, notifications in the prefs).
+/// panel opens, and a change sets it (sound and music on the player, which is saved, notifications in the prefs).
 /// </summary>
 public class SettingsSwitches : MonoBehaviour {
 	public dfCheckbox sound;
@@ -45,7 +45,7 @@ public class SettingsSwitches : MonoBehaviour {
 		notifications.IsChecked = BFNotificationsManager.isNotificationEnabled();
 	}
 
-	public void SoundChanged(dfControl box, bool on) { BFPlayer.Instance.soundsEnabled = on; }
-	public void MusicChanged(dfControl box, bool on) { BFPlayer.Instance.musicEnabled = on; }
+	public void SoundChanged(dfControl box, bool on) { BFPlayer.Instance.soundsEnabled = on; BFPlayer.Instance.save(); }
+	public void MusicChanged(dfControl box, bool on) { BFPlayer.Instance.musicEnabled = on; BFPlayer.Instance.save(); }
 	public void NotificationsChanged(dfControl box, bool on) { BFNotificationsManager.setNotificationEnabled(on); }
 }
