@@ -152,6 +152,21 @@ public class GardeFenTests : IClassFixture<GardeFenBackendFixture>, IDisposable
 	}
 
 	[Fact]
+	public void KeptVariation_KeepsItsKeys_AndIsDroppedWhenItsScriptFails()
+	{
+		string folder = NewFolder();
+		for (int run = 0; run < 2; run++) {
+			SFManager manager = Start(folder);
+			manager.setCustomTargeting("ksGroup", "a");
+			Assert.Equal("a", manager.initExperiment("kept_scripts").name);
+			Assert.EndsWith("&el=__start&ev=1&cd3=__sf_noOverflow&cd2=kept", LatestUrl);
+		}
+		SFManager moved = Start(folder);
+		moved.setCustomTargeting("ksGroup", "b");
+		Assert.Equal("b", moved.initExperiment("kept_scripts").name);
+	}
+
+	[Fact]
 	public void VariationData_ReadsAsTextNumberFlagAndColour()
 	{
 		SFVariation variation = Start().initExperiment("data");

@@ -614,6 +614,8 @@ namespace UnityGardeFen
             foundVariation.name = variationHash["name"] as string;
             foundVariation.objectId = variationHash["objectId"] as string;
             foundVariation.variationData = variationHash["data"] as Hashtable;
+            foundVariation._validationScript = variationHash["validationScript"] as string;
+            foundVariation._keyScript = variationHash["keyScript"] as string;
             foundVariation.experimentName = experimentName;
             // A stored choice whose validation script now fails is ignored, forcing a new
             // selection.

@@ -354,7 +354,7 @@ namespace UnityGardeFen
 		}
 
 		/// <summary>
-		/// Shape read back by FindSavedVariation, which uses only "data", "name" and "objectId".
+		/// Shape read back by FindSavedVariation, which uses "data", "name", "objectId" and the two scripts.
 		/// </summary>
 		internal Hashtable ToHashtable()
 		{
