@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityGardeFen;
 using Xunit;
@@ -212,6 +213,19 @@ public class GardeFenTests : IClassFixture<GardeFenBackendFixture>, IDisposable
 		Assert.Equal("yes", manager.initExperiment("session_resumed").name);
 
 		Assert.Equal("yes", Start(folder).initExperiment("session_restart").name);
+	}
+
+	[Fact]
+	public void TimeInApp_AddsUpTheForegroundStretches()
+	{
+		string folder = NewFolder();
+		Start(folder);
+		for (int stretch = 0; stretch < 2; stretch++) {
+			Thread.Sleep(600);
+			Host.Pause(true);
+			Host.Pause(false);
+		}
+		Assert.Equal("long", Start(folder).initExperiment("time_in_app").name);
 	}
 
 	[Fact]

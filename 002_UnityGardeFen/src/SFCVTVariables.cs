@@ -82,7 +82,7 @@ namespace UnityGardeFen
 			// seeing the value loaded at start.
 			TimeSpan timeFromPause = DateTime.UtcNow - appStartTime;
 			appStartTime = DateTime.UtcNow;
-			SFLocalCache.Instance.SetTimeInApp(timeInApp.Add(timeFromPause));
+			SFLocalCache.Instance.SetTimeInApp(SFLocalCache.Instance.TimeInApp.Add(timeFromPause));
 		}
 
 		public void UnpauseApp()
