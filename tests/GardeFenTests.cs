@@ -79,8 +79,9 @@ public class GardeFenTests : IClassFixture<GardeFenBackendFixture>, IDisposable
 	}
 
 	// A fresh start of the app on the data folder (a new one when null): the engine and the SDK's
-	// in-memory caches start empty, as in a new process; returns once initCallback has run.
-	SFManager Start(string folder = null, string key = KEY, Hashtable options = null, Action<SFManager> beforeInit = null)
+	// in-memory caches and the events' app name start empty, as in a new process; returns once
+	// initCallback has run, or at once, before any answer, when not answered.
+	SFManager Start(string folder = null, string key = KEY, Hashtable options = null, Action<SFManager> beforeInit = null, bool answered = true)
 	{
 		Host.DataPath = folder ?? NewFolder();
 		Host.Reset();
@@ -91,6 +92,7 @@ public class GardeFenTests : IClassFixture<GardeFenBackendFixture>, IDisposable
 				cache.Clear();
 			}
 		}
+		sdk.GetType("UnityGardeFen.SFEvent").GetField("AppName", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		callbacks = 0;
 		SFManager manager = SFManager.Instance;
 		manager.initCallback = (isError, data) => { callbacks++; failed = isError; errorMessage = data["errorMessage"] as string; };
@@ -98,10 +100,10 @@ public class GardeFenTests : IClassFixture<GardeFenBackendFixture>, IDisposable
 			beforeInit(manager);
 		}
 		SFManager.Init(APP, key, options ?? new Hashtable());
-		for (int i = 0; i < 300 && callbacks == 0; i++) {
+		for (int i = 0; answered && i < 300 && callbacks == 0; i++) {
 			Host.Frame();
 		}
-		Assert.Equal(1, callbacks);
+		Assert.Equal(answered ? 1 : 0, callbacks);
 		return manager;
 	}
 
@@ -136,6 +138,23 @@ public class GardeFenTests : IClassFixture<GardeFenBackendFixture>, IDisposable
 			Start(null, KEY, new Hashtable { { "backendTimeout", 1 } });
 			Assert.True(failed);
 			Assert.Contains("timeout", errorMessage);
+		} finally {
+			Environment.SetEnvironmentVariable("GARDEFEN_BACKEND_URL", fixture.Url);
+			silent.Stop();
+		}
+	}
+
+	[Fact]
+	public void StoredManifest_ServesExperimentsBeforeTheBackendAnswers()
+	{
+		string folder = NewFolder();
+		string first = Start(folder).initExperiment("keep").name;
+		TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+		silent.Start();
+		Environment.SetEnvironmentVariable("GARDEFEN_BACKEND_URL", "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
+		try {
+			Assert.Equal(first, Start(folder, KEY, null, null, false).initExperiment("keep").name);
+			Assert.Contains("&an=GardeFen%20Tests&", LatestUrl);
 		} finally {
 			Environment.SetEnvironmentVariable("GARDEFEN_BACKEND_URL", fixture.Url);
 			silent.Stop();

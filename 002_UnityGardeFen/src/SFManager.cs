@@ -177,6 +177,8 @@ namespace UnityGardeFen
             instance.loadStoredManifest();
 
             SFEvent.IsStaging = instance.isBackendStaging;
+            // Events start with the stored username, so stored experiments work before the answer.
+            SFEvent.Init(SFLocalCache.Instance.BackendUsername, instance.isDebugMode, instance.StartCoroutine);
             SFBackendConnector.Instance.isStaging = instance.isBackendStaging;
             // The callback must be set before Init starts the connection.
             SFBackendConnector.Instance.callback = instance.backendConnectionInitalised;
