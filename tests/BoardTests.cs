@@ -175,6 +175,17 @@ public class BoardTests : PlayerRun
 	}
 
 	[Fact]
+	public void TheBackgroundComesFromItsBundleAndTheParticlesDrawInTheirLayer()
+	{
+		Assert.Equal("BoardBackground_SD", Board.backgroundSpriteRenderer.sprite.texture.name);
+		PaintRowLine(FIVE);
+		Run("swap 1 2 0 2", "wait 0.5");
+		ParticleSystem[] particles = Board.GetComponentsInChildren<ParticleSystem>().Where(p => p.name.EndsWith("(Clone)")).ToArray();
+		Assert.NotEmpty(particles);
+		Assert.All(particles, p => Assert.Equal("Effects", p.renderer.sortingLayerName));
+	}
+
+	[Fact]
 	public void BlocksFallPastPassthroughCellsAndNeverIntoDisabledOnes()
 	{
 		Play(7);

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -136,18 +138,25 @@ public class MapAndScreensTests : PlayerRun
 		Assert.Equal(5, BFPlayer.Instance.energy);
 	}
 
-	// The bundles' address is not on this machine: the atlas comes from its copy in Resources, and
-	// a bundle without one is asked for again after each offline error.
+	// The bundles' address is not on this machine: the art comes from its copies in Resources (the
+	// downloading screen's background fitted to the screen's width), and a bundle without one is
+	// asked for again after each offline error.
 	[Fact]
-	public void TheAtlasLoadsFromResourcesAndAMissingBundleIsRetriedOffline()
+	public void TheArtLoadsFromResourcesAndAMissingBundleIsRetriedOffline()
 	{
-		Start(NewFolder());
+		Scenes.Setup(NewFolder());
+		Application.LoadLevel("DownloadScene");
+		Host.Frame();
+		dfTextureSprite background = Commands.Find("Downloading/Background").GetComponent<dfTextureSprite>();
+		Host.Run(1);
+		Assert.Equal("DownloadingBackground_SD", background.Texture.name);
+		Assert.Equal(new Vector2(720, 1280), background.Size);
 		dfAtlas atlas = Commands.Find("Atlas").GetComponent<dfAtlas>();
 		Assert.NotNull(atlas.Replacement);
 		Assert.NotNull(atlas["node_locked"]);
 		var loader = new BFAssetBundleLoader();
 		Scenes.Manager.StartCoroutine(loader.LoadBundle<Sprite>("Missing", 1));
-		Run("wait 0.5");
+		Host.Run(0.5f);
 		Assert.Null(loader.Obj);
 		Assert.True(Host.Log.Count(l => l.Contains("Could not resolve host: bundles.example")) > 1);
 	}
@@ -171,6 +180,59 @@ public class MapAndScreensTests : PlayerRun
 		Assert.Contains("GUI: 33.3 ms (30 fps)", screen);
 		Run("tap MainMenu ToggleMenu", "wait 0.5", "tap MainMenu ToggleMenu", "wait 0.5");
 		Assert.DoesNotContain("(Settings)", commands.Screen());
+	}
+
+	// Components that no scene of the game places, each on an object as a scene would hold it.
+	[Fact]
+	public void AFrameAnimationPlaysItsNumberedFramesLoopingOrStopsOnTheLast()
+	{
+		string frames = NewFolder();
+		Directory.CreateDirectory(frames);
+		for (int i = 1; i <= 3; i++) {
+			File.WriteAllBytes(Path.Combine(frames, "walk000" + i + ".png"), new byte[0]);
+		}
+		Host.Reset();
+		Host.ResourcesPath = frames;
+		dfTextureSprite sprite = new GameObject("Walk").AddComponent<dfTextureSprite>();
+		BFTextureSpriteAnimator animator = sprite.gameObject.AddComponent<BFTextureSpriteAnimator>();
+		animator.Load("walk");
+		animator.Play();
+		var shown = new List<string> { sprite.Texture.name };
+		for (int i = 0; i < 30; i++) {
+			Host.Frame();
+			if (shown.Last() != sprite.Texture.name) {
+				shown.Add(sprite.Texture.name);
+			}
+		}
+		Assert.Equal(new[] { "walk0001", "walk0002", "walk0003", "walk0001" }, shown.Take(4));
+		animator.loops = false;
+		animator.Load("walk");
+		animator.Play();
+		Host.Run(1);
+		Assert.Equal("walk0003", sprite.Texture.name);
+	}
+
+	[Fact]
+	public void APanelToggleHidesAndShowsItsPanel()
+	{
+		dfPanel panel = new GameObject("Panel").AddComponent<dfPanel>();
+		PanelController toggle = new GameObject("Toggle").AddComponent<PanelController>();
+		toggle.targetPanel = panel;
+		toggle.ToggleVisibility();
+		Assert.False(panel.IsVisible);
+		toggle.ToggleVisibility();
+		Assert.True(panel.IsVisible);
+	}
+
+	[Fact]
+	public void MoveToMainLoadsTheMap()
+	{
+		Scenes.Setup(NewFolder());
+		GameObject splash = new GameObject("Splash");
+		splash.AddComponent<PZMoveToMain>();
+		Host.Run(0.5f);
+		Assert.False(splash);
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(BFScenesManager)));
 	}
 
 	[Fact]

@@ -216,7 +216,7 @@ public class PZBoardController : MonoBehaviour {
 	/// swap. While a power-up waits for its cell, a press goes to it instead. Nothing is read while
 	/// the game is paused.
 	/// </summary>
-	protected virtual void ReadInput() {
+	private void ReadInput() {
 		if (!InputEnabled || Time.timeScale == 0f) {
 			dragging = false;
 			return;
@@ -265,7 +265,7 @@ public class PZBoardController : MonoBehaviour {
 	/// Swaps two neighbours. Without a line they go back and nothing is spent; with one, a move is
 	/// spent and the turn plays out.
 	/// </summary>
-	protected IEnumerator SwapBlocks(int r, int c, int r2, int c2) {
+	private IEnumerator SwapBlocks(int r, int c, int r2, int c2) {
 		if (!CanSwap(LevelBlockControllerAt(r2, c2))) {
 			yield break;
 		}
@@ -743,20 +743,15 @@ public class PZBoardController : MonoBehaviour {
 		return false;
 	}
 
-	public bool HasPossibleMove() {
-		int r, c, r2, c2;
-		return FindMove(out r, out c, out r2, out c2);
-	}
-
 	/// <summary>
-	/// Finds a swap of two neighbours that makes a line, trying each one in the grid.
+	/// Whether a swap of two neighbours makes a line, trying each one in the grid.
 	/// </summary>
-	protected bool FindMove(out int r, out int c, out int r2, out int c2) {
-		for (r = 0; r < DIM; r++) {
-			for (c = 0; c < DIM; c++) {
+	public bool HasPossibleMove() {
+		for (int r = 0; r < DIM; r++) {
+			for (int c = 0; c < DIM; c++) {
 				for (int d = 0; d < 2; d++) {
-					r2 = r + d;
-					c2 = c + 1 - d;
+					int r2 = r + d;
+					int c2 = c + 1 - d;
 					PZLevelBlockController a = levelBlocks[c, r];
 					PZLevelBlockController b = LevelBlockControllerAt(r2, c2);
 					if (CanSwap(a) && CanSwap(b)) {
@@ -772,7 +767,6 @@ public class PZBoardController : MonoBehaviour {
 				}
 			}
 		}
-		r = c = r2 = c2 = 0;
 		return false;
 	}
 

@@ -215,6 +215,10 @@ public static class Scenes {
 		Fixed.Clear();
 		Gui(Camera());
 		dfPanel p = Ctl<dfPanel>(ui.GetComponent<dfGUIManager>(), "Downloading", 0, 0, 720, 1280);
+		// The background's art comes from its bundle (the copy in Resources), fitted to the screen's width.
+		dfTextureSprite background = Ctl<dfTextureSprite>(p, "Background", 0, 0, 360, 640);
+		background.gameObject.AddComponent<BFDFTextureLoadingBundle>().assetName = "DownloadingBackground";
+		background.gameObject.AddComponent<BFTextureSpriteAutoAdjust>().adjustToControl = p;
 		PZDownloadingController d = p.gameObject.AddComponent<PZDownloadingController>();
 		d.progressBar = Ctl<dfProgressBar>(p, "Progress", 110, 900, 500, 40);
 		Label(p, "Text", "Downloading...", 160, 840);
@@ -620,6 +624,7 @@ public static class Scenes {
 		PZTutorialController tutorial = go.AddComponent<PZTutorialController>();
 		Board.level = level;
 		Board.backgroundSpriteRenderer = Add<SpriteRenderer>(Board, "Background");
+		Board.backgroundSpriteRenderer.gameObject.AddComponent<BFSpriteLoadingBundle>().assetName = "BoardBackground";
 		foreach (FieldInfo f in typeof(PZBoardController).GetFields().Where(f => f.FieldType == typeof(AudioSource)))
 			f.SetValue(Board, Sound(Board, f.Name));
 		BoardPrefabs();
@@ -734,8 +739,14 @@ public static class Scenes {
 		}).GetComponent<T>();
 	}
 
+	// A board effect, drawn in the effects' sorting layer over the blocks.
 	static ParticleSystem Particles(string path) {
-		return Prefab(path, go => go.AddComponent<ParticleSystem>()).GetComponent<ParticleSystem>();
+		return Prefab(path, go => {
+			BFParticleSortingLayer sorting = go.AddComponent<BFParticleSortingLayer>();
+			sorting.sortingLayerName = "Effects";
+			sorting.sortingOrder = 10;
+			return go.AddComponent<ParticleSystem>();
+		}).GetComponent<ParticleSystem>();
 	}
 
 	static void BoardPrefabs() {
