@@ -100,7 +100,7 @@ public class MapAndScreensTests : PlayerRun
 	{
 		Start(NewFolder());
 		BFPlayer.Instance.removeEnergy(4);
-		Run("wait 3", "tap ScenesManager OpenPause", "tap Pause Restart", "wait 1");
+		Run("wait 3", "tap Gameplay OpenPause", "tap Pause Restart", "wait 1");
 		Assert.Equal("MessagePopup", Top());
 		Run("tap MessagePopup Close", "wait 1");
 		Assert.Equal("Pause", Top());
