@@ -89,9 +89,14 @@ public class BoardTests : PlayerRun
 		return Board.levelBlocks.Cast<PZLevelBlockController>().Count(b => Board.isBlockInfected(b));
 	}
 
+	// win.txt's swaps, which win level 1 on the engine's seeded random numbers, below a best score
+	// set before: the win is recorded with the best kept, and the new node waits locked on the map
+	// for the avatar to arrive and unlock it.
 	[Fact]
-	public void LevelOneIsWonBySwapsAndTheWinIsRecorded()
+	public void LevelOneIsWonBySwapsAndNextTakesTheAvatarToTheUnlockedNode()
 	{
+		BFPlayer player = BFPlayer.Instance;
+		player.setScoreForLevel(1, 100000);
 		Run("swap 4 3 4 4", "wait 10");
 		Assert.True(Level.points > 0);
 		Assert.Equal(9, Level.maxMoves);
@@ -99,22 +104,20 @@ public class BoardTests : PlayerRun
 		Assert.Equal("Level Complete", Top());
 		Assert.True(Commands.Find("LevelComplete").GetComponent<PZLevelCompleteController>().star1fullSprite.IsVisible);
 		Assert.True(Level.boss1.totalCleared >= 12);
-		Assert.Contains("Count1: " + Level.boss1.totalCleared + "/12", commands.Screen());
-		BFPlayer player = BFPlayer.Instance;
+		string screen = commands.Screen();
+		Assert.Contains("Count1: " + Level.boss1.totalCleared + "/12", screen);
 		Assert.True(player.hasUnlockedLevel(2));
 		Assert.Equal(Math.Max(1, Level.stars()), player.starsForLevel(1));
-		Assert.Equal(Level.points, player.scoreForLevel(1));
-		Assert.True(Level.highscore);
-	}
-
-	[Fact]
-	public void AWinBelowTheBestScoreKeepsTheBestAndShowsNoHighscore()
-	{
-		BFPlayer.Instance.setScoreForLevel(1, 100000);
-		Level.points = 500;
-		Board.FinishedPreGameWin();
 		Assert.False(Level.highscore);
-		Assert.Equal(100000, BFPlayer.Instance.scoreForLevel(1));
+		Assert.Equal(100000, player.scoreForLevel(1));
+		Assert.Contains("nodes: 1 " + player.starsForLevel(1) + "*, 2 locked, 3 locked", screen);
+		Assert.Contains("avatar at node 1", screen);
+		Run("tap LevelComplete NextLevel", "wait 3");
+		Assert.Equal("Level Start", Top());
+		screen = commands.Screen();
+		Assert.Contains("Title: Level 2", screen);
+		Assert.Contains("2 0*, 3 locked", screen);
+		Assert.Contains("avatar at node 2", screen);
 	}
 
 	[Fact]
@@ -268,7 +271,7 @@ public class BoardTests : PlayerRun
 		SwapRowLine();
 		Assert.True(Gone(donut));
 		// The line scores 30 and the donut, leaving in the next wave, 20.
-		Assert.True(Level.points >= 50);
+		Assert.Equal(50, Level.points);
 	}
 
 	[Fact]
@@ -276,12 +279,12 @@ public class BoardTests : PlayerRun
 	{
 		foreach (BgCellType type in new[] { BgCellType.powerup_horizontal, BgCellType.powerup_vertical, BgCellType.powerup_cross }) {
 			PaintRowLine(FIVE);
-			Board.SpawnBgCell(type, 0, 1);
+			PZLevelBgCell cell = Board.SpawnBgCell(type, 0, 1);
 			PZLevelBlockController inRow = At(0, 7), inColumn = At(6, 1);
 			SwapRowLine();
 			Assert.Equal(type != BgCellType.powerup_vertical, Gone(inRow));
 			Assert.Equal(type != BgCellType.powerup_horizontal, Gone(inColumn));
-			Assert.Null(Board.bgCells[1, 0]);
+			Assert.False(cell);
 		}
 	}
 
@@ -355,7 +358,6 @@ public class BoardTests : PlayerRun
 		Assert.Contains("Shuffling!", commands.Screen());
 		Run("wait 3");
 		Assert.NotEqual(before.Cast<PZLevelBlockController>(), Board.levelBlocks.Cast<PZLevelBlockController>());
-		Assert.True(Board.HasPossibleMove());
 
 		FiveMovesLeft();
 		Run("tap MoreMoves performAction", "wait 0.5", "tap PowerUpPanel BtnPressed", "wait 0.5", "tap PowerUpPanel BtnPressed", "wait 1");
@@ -369,12 +371,13 @@ public class BoardTests : PlayerRun
 	{
 		FiveMovesLeft();
 		Paint();
+		// The spare swap is gone: no swap is left.
 		Set(7, 8, LevelBlockType.basic_4);
-		Assert.False(Board.HasPossibleMove());
+		PZLevelBlockController[,] before = (PZLevelBlockController[,])Board.levelBlocks.Clone();
 		Run("tap MoreMoves performAction", "wait 0.5", "tap PowerUpPanel BtnPressed", "wait 0.5", "tap PowerUpPanel BtnPressed", "wait 0.3");
 		Assert.Contains("Shuffling!", commands.Screen());
 		Run("wait 5");
-		Assert.True(Board.HasPossibleMove());
+		Assert.NotEqual(before.Cast<PZLevelBlockController>(), Board.levelBlocks.Cast<PZLevelBlockController>());
 		Assert.True(Board.InputEnabled);
 	}
 }

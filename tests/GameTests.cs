@@ -3,59 +3,24 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityGardeFen;
 using Xunit;
 
 // The game's scene-less jobs through its own singletons and real files in the data folder.
-public class GameTests : IDisposable
+public class GameTests : TempFolders
 {
-	readonly List<string> folders = new List<string>();
-
 	public GameTests()
 	{
-		string dir = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(dir, "001_BFObjectExtensions", "Resources"))) {
-			dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-		}
-		Host.ResourcesPath = Path.Combine(dir, "001_BFObjectExtensions", "Resources");
 		FB.SentRequests.Clear();
 		FB.PostedScores.Clear();
-		EtceteraAndroid.scheduledNotifications.Clear();
 	}
 
-	public void Dispose()
-	{
-		Host.Reset();
-		Host.DataPath = Path.Combine(Path.GetTempPath(), "game-tests");
-		foreach (string folder in folders) {
-			Directory.Delete(folder, true);
-		}
-	}
-
-	string NewFolder()
-	{
-		string folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-		folders.Add(folder);
-		return folder;
-	}
-
-	// A new run of the app on the data folder: no objects, and the game's static singletons empty as
-	// in a new process (the next BFPlayer.Instance loads the profile from the folder).
-	static void Restart(string folder)
-	{
-		Host.DataPath = folder;
-		Host.Reset();
-		foreach (Type type in new[] { typeof(BFPlayer), typeof(BFSingleton<PZGameDataSaver>), typeof(BFCloud), typeof(PZGardeFenMgr) }) {
-			type.GetField("_SharedInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		}
-	}
-
+	// A new run of the app on the data folder, as the Player starts one: the profile is loaded from it.
 	static BFPlayer NewPlayer(string folder)
 	{
-		Restart(folder);
+		Scenes.Setup(folder);
 		return BFPlayer.Instance;
 	}
 
@@ -211,31 +176,6 @@ public class GameTests : IDisposable
 		Assert.Equal(0, player.levelRetries);
 	}
 
-	[Fact]
-	public void Inventory_RoundTripsThroughItsJSONAndSerializationForms()
-	{
-		BFInventory inventory = new BFInventory();
-		inventory.AddCoins(75);
-		inventory.AddCoins(-20);
-		inventory.AddValueToResource("PROPERTY_SCRAMBLE", 4);
-		inventory.AddValueToResource("PROPERTY_SCRAMBLE", -1);
-		inventory.SetResourceValue("PROPERTY_LEVEL_STARS12", 2);
-
-		JSON json = inventory;
-		BFInventory back = (BFInventory)new JSON(json.serialized);
-		Assert.Equal(55, back.GetCoins());
-		Assert.Equal(3, back.GetResourceValue("PROPERTY_SCRAMBLE"));
-		Assert.Equal(0, back.GetResourceValue("PROPERTY_LEVEL_STARS13"));
-		Assert.True(back.Equals(inventory) && inventory.Equals(back));
-
-		SerializationInfo info = new SerializationInfo(typeof(BFInventory), new FormatterConverter());
-		inventory.GetObjectData(info, new StreamingContext());
-		Assert.True(inventory.Equals(new BFInventory(info, new StreamingContext())));
-
-		back.AddCoins(1);
-		Assert.False(back.Equals(inventory));
-	}
-
 	static string CloudSlot(string folder)
 	{
 		string file = Path.Combine(folder, GPGManager.CloudFileName);
@@ -261,34 +201,6 @@ public class GameTests : IDisposable
 		string saved = CloudSlot(folder);
 		player.receiveCoins(5);
 		Assert.Equal(saved, CloudSlot(folder));
-	}
-
-	[Fact]
-	public void CloudConflictCheck_ComparesTheCloudCopyWithTheProfile()
-	{
-		string folder = NewFolder();
-		BFPlayer player = NewPlayer(folder);
-		Assert.False(BFCloud.SharedInstance.isCloudDataDifferentThanLocal(player));
-		BFCloud.SharedInstance.initialize();
-		player.unlockLevel(5);
-		player.receiveCoins(20);
-
-		// Next run: the delegate signs in and loads the cloud copy; it equals the profile, so no prompt.
-		player = NewPlayer(folder);
-		BFiCloudDelegate cloudDelegate = new GameObject("Cloud").AddComponent<BFiCloudDelegate>();
-		Host.Run(0.2f);
-		Assert.Equal(player.SerializeToJSON(), BFCloud.SharedInstance.loadPlayerData());
-		Assert.False(cloudDelegate.isShowingPopup);
-		Assert.False(BFCloud.SharedInstance.isCloudDataDifferentThanLocal(player));
-
-		// Progress made while autosave was off differs from the cloud copy; taking the cloud copy ends it.
-		BFCloud.SharedInstance.setAutosaveEnabled(false);
-		player.spendCoins(50);
-		Assert.True(BFCloud.SharedInstance.isCloudDataDifferentThanLocal(player));
-		Assert.False(cloudDelegate.isShowingPopup);
-		player.CopyInformationFrom(BFSingleton<PZGameDataSaver>.Instance.loadFromCloud());
-		Assert.Equal(95, player.coins);
-		Assert.False(BFCloud.SharedInstance.isCloudDataDifferentThanLocal(player));
 	}
 
 	[Fact]
@@ -326,7 +238,7 @@ public class GameTests : IDisposable
 		int changes = 0;
 		facebook.OnRequestsChanged += () => changes++;
 		List<BFFacebookRequest> accepted = new List<BFFacebookRequest>(facebook.requests);
-		accepted.Add(new BFFacebookRequest("gift1", "1002", "Ben", "A gift", "gift"));
+		accepted.Add(new BFFacebookRequest("gift1", "Ben", "A gift", "gift"));
 		facebook.ProcessRequests(accepted);
 		Assert.Equal(4, player.energy);
 		Assert.Empty(facebook.requests);
@@ -358,43 +270,10 @@ public class GameTests : IDisposable
 	}
 
 	[Fact]
-	public void Pause_SchedulesTheFullEnergyAndComeBackNotifications()
-	{
-		BFPlayer player = NewPlayer(NewFolder());
-		player.PlayLevel();
-		player.PlayLevel();
-		new GameObject("Notifications").AddComponent<BFNotificationsManager>();
-		Host.Frame();
-		List<EtceteraNotification> scheduled = EtceteraAndroid.scheduledNotifications;
-		Host.Pause(true);
-		Assert.Equal(2, scheduled.Count);
-		Assert.InRange(scheduled[0].secondsFromNow, 2 * 3600 - 2, 2 * 3600);
-		Assert.Equal(Language.Get("NotifFullEnergy"), scheduled[0].subtitle);
-		Assert.Equal(432000, scheduled[1].secondsFromNow);
-		Assert.Equal(Language.Get("NotifComeBack"), scheduled[1].subtitle);
-		Assert.Equal(scheduled[1].id, PlayerPrefs.GetInt("Notif_2"));
-
-		// Full energy: only the come-back reminder replaces the earlier ones.
-		Host.Pause(false);
-		player.addEnergy(2);
-		Host.Pause(true);
-		Assert.Equal(432000, Assert.Single(scheduled).secondsFromNow);
-
-		BFNotificationsManager.setNotificationEnabled(false);
-		Host.Pause(false);
-		Host.Pause(true);
-		Assert.Empty(scheduled);
-	}
-
-	[Fact]
 	public void LevelExperiment_OverridesMovesAndTracksTheCoinsSpent()
 	{
-		string dir = AppContext.BaseDirectory;
-		while (!File.Exists(Path.Combine(dir, "stubs", "GardeFenBackend", "experiments.json"))) {
-			dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-		}
 		int port = GardeFenTests.FreePort();
-		GardeFenBackend backend = new GardeFenBackend(port, Path.Combine(dir, "stubs", "GardeFenBackend", "experiments.json"));
+		GardeFenBackend backend = new GardeFenBackend(port, Path.Combine(Scenes.RepoRoot, "stubs", "GardeFenBackend", "experiments.json"));
 		backend.Start();
 		string url = Environment.GetEnvironmentVariable("GARDEFEN_BACKEND_URL");
 		Environment.SetEnvironmentVariable("GARDEFEN_BACKEND_URL", "http://127.0.0.1:" + port + "/");

@@ -19,12 +19,8 @@ public class GardeFenBackendFixture : IDisposable
 
 	public GardeFenBackendFixture()
 	{
-		string dir = AppContext.BaseDirectory;
-		while (!File.Exists(Path.Combine(dir, "GardeFenExperiments.json"))) {
-			dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-		}
 		int port = GardeFenTests.FreePort();
-		backend = new GardeFenBackend(port, Path.Combine(dir, "GardeFenExperiments.json"));
+		backend = new GardeFenBackend(port, Path.Combine(Scenes.RepoRoot, "tests", "GardeFenExperiments.json"));
 		backend.Start();
 		Url = "http://127.0.0.1:" + port + "/";
 		Environment.SetEnvironmentVariable("GARDEFEN_BACKEND_URL", Url);
@@ -37,13 +33,12 @@ public class GardeFenBackendFixture : IDisposable
 	}
 }
 
-public class GardeFenTests : IClassFixture<GardeFenBackendFixture>, IDisposable
+public class GardeFenTests : TempFolders, IClassFixture<GardeFenBackendFixture>
 {
 	const string APP = "gardefen-tests";
 	const string KEY = "tests-key";
 	static readonly Assembly sdk = typeof(SFManager).Assembly;
 	readonly GardeFenBackendFixture fixture;
-	readonly List<string> folders = new List<string>();
 	int callbacks;
 	bool failed;
 	string errorMessage;
@@ -53,15 +48,6 @@ public class GardeFenTests : IClassFixture<GardeFenBackendFixture>, IDisposable
 		this.fixture = fixture;
 	}
 
-	public void Dispose()
-	{
-		Host.Reset();
-		Host.DataPath = Path.Combine(Path.GetTempPath(), "gardefen-tests");
-		foreach (string folder in folders) {
-			Directory.Delete(folder, true);
-		}
-	}
-
 	public static int FreePort()
 	{
 		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -69,13 +55,6 @@ public class GardeFenTests : IClassFixture<GardeFenBackendFixture>, IDisposable
 		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 		listener.Stop();
 		return port;
-	}
-
-	string NewFolder()
-	{
-		string folder = Path.Combine(Path.GetTempPath(), "gardefen-tests", Guid.NewGuid().ToString("N"));
-		folders.Add(folder);
-		return folder;
 	}
 
 	// A fresh start of the app on the data folder (a new one when null): the engine and the SDK's

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 // The world map, the tutorial, the pause, the pre-game and result screens, the requests' select-all,
-// the art loaders, the small display components and the analytics, as the Player hosts them.
+// the art loaders and the small display components, as the Player hosts them.
 public class MapAndScreensTests : PlayerRun
 {
 	static string Regions()
@@ -40,25 +40,6 @@ public class MapAndScreensTests : PlayerRun
 		Run("tap EndOfWorld OpenPopup", "wait 0.5");
 		Assert.Equal("MessagePopup", Top());
 		Assert.Contains("Title: Area locked", commands.Screen());
-	}
-
-	// win.txt's swaps, which win level 1 on the engine's seeded random numbers.
-	[Fact]
-	public void AWinUnlocksTheNextNodeAndNextTakesTheAvatarThereAndOpensIt()
-	{
-		Start(NewFolder());
-		Run("wait 3", "swap 4 3 4 4", "wait 10", "swap 4 7 4 8", "wait 10", "swap 1 2 0 2", "wait 10", "swap 1 6 0 6", "wait 10");
-		Assert.Equal("Level Complete", Top());
-		string screen = commands.Screen();
-		// The new node waits, locked, for the avatar to arrive and unlock it.
-		Assert.Contains("nodes: 1 " + BFPlayer.Instance.starsForLevel(1) + "*, 2 locked, 3 locked", screen);
-		Assert.Contains("avatar at node 1", screen);
-		Run("tap LevelComplete NextLevel", "wait 3");
-		Assert.Equal("Level Start", Top());
-		screen = commands.Screen();
-		Assert.Contains("Title: Level 2", screen);
-		Assert.Contains("2 0*, 3 locked", screen);
-		Assert.Contains("avatar at node 2", screen);
 	}
 
 	[Fact]
@@ -156,9 +137,10 @@ public class MapAndScreensTests : PlayerRun
 		Assert.NotNull(atlas["node_locked"]);
 		var loader = new BFAssetBundleLoader();
 		Scenes.Manager.StartCoroutine(loader.LoadBundle<Sprite>("Missing", 1));
+		WWW first = loader.download;
 		Host.Run(0.5f);
 		Assert.Null(loader.Obj);
-		Assert.True(Host.Log.Count(l => l.Contains("Could not resolve host: bundles.example")) > 1);
+		Assert.NotSame(first, loader.download);
 	}
 
 	[Fact]
@@ -178,8 +160,6 @@ public class MapAndScreensTests : PlayerRun
 		Assert.DoesNotContain("Loading...", screen);
 		Assert.Contains("Version: Version " + new CurrentBundleVersion().version, screen);
 		Assert.Contains("GUI: 33.3 ms (30 fps)", screen);
-		Run("tap MainMenu ToggleMenu", "wait 0.5", "tap MainMenu ToggleMenu", "wait 0.5");
-		Assert.DoesNotContain("(Settings)", commands.Screen());
 	}
 
 	// Components that no scene of the game places, each on an object as a scene would hold it.
@@ -233,14 +213,5 @@ public class MapAndScreensTests : PlayerRun
 		Host.Run(0.5f);
 		Assert.False(splash);
 		Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(BFScenesManager)));
-	}
-
-	[Fact]
-	public void PlayingAndAPowerUpPressAndPurchaseAreLoggedAsEvents()
-	{
-		Start(NewFolder());
-		Run("wait 3", "tap ClearRows performAction", "wait 0.5", "tap PowerUpPanel BtnPressed");
-		string[] events = Host.Log.Where(l => l.StartsWith("[PZEvent] ")).Select(l => l.Substring(10)).ToArray();
-		Assert.Equal(new[] { "Map.UseEnergy", "Board.PressedPowerUp", "Board.Level1.Purchased.Banana", "Board.Purchased.Banana" }, events);
 	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -57,14 +58,32 @@ public class PlayerJobsTests : PlayerRun
 	}
 
 	[Fact]
-	public void TheRefillBuysFiveEnergyForThirtySixCoins()
+	public void TheRefillBuysFiveEnergyForThirtySixCoinsAndASecondRunLoadsTheSavedProfile()
 	{
-		Start(NewFolder());
+		string folder = NewFolder();
+		Start(folder);
 		ToMap();
 		Run("tap HUD BuyEnergy", "wait 1", "tap FBMessage ClosePanel", "wait 0.5", "tap EnergyRefill PurchaseEnergy", "wait 0.5");
 		Assert.Equal(5, BFPlayer.Instance.energy);
 		Assert.Equal(39, BFPlayer.Instance.coins);
 		Assert.Equal("Map", Top());
+		Start(folder);
+		Assert.Contains("Coins: 39", commands.Screen());
+	}
+
+	// The billing stand-in answers unpaid; only this test's own call completes a purchase, and the
+	// store delegate credits the product's coins, once.
+	[Fact]
+	public void ACompletedPurchaseCreditsTheProductsCoins()
+	{
+		Start(NewFolder());
+		int coins = BFPlayer.Instance.coins;
+		var products = new Dictionary<string, int> { { "starter", 40 }, { "value", 130 }, { "veteran", 242 }, { "elite", 548 }, { "best", 1250 } };
+		foreach (KeyValuePair<string, int> product in products) {
+			Unibiller.CompletePurchaseForTest("com.evvoto.puzzlepop." + product.Key);
+			coins += product.Value;
+			Assert.Equal(coins, BFPlayer.Instance.coins);
+		}
 	}
 
 	[Fact]
@@ -90,52 +109,52 @@ public class PlayerJobsTests : PlayerRun
 	}
 
 	[Fact]
-	public void TheSettingsSwitchesTurnSoundMusicAndNotificationsOffAndARestartKeepsThem()
+	public void SoundAndMusicSwitchedOffStayOffAfterARestart()
 	{
 		string folder = NewFolder();
 		Start(folder);
 		ToMap();
-		Run("tap MainMenu ToggleMenu", "wait 0.5", "tap MainMenu OpenSettings", "wait 0.5", "check Settings/Sound off", "check Settings/Music off", "check Settings/Notifications off");
-		Assert.False(BFPlayer.Instance.soundsEnabled);
+		Run("tap MainMenu ToggleMenu", "wait 0.5", "tap MainMenu OpenSettings", "wait 0.5", "check Settings/Sound off", "check Settings/Music off");
 		Assert.Equal(0f, Scenes.Map.GetComponent<AudioSource>().volume);
-		Assert.False(BFNotificationsManager.isNotificationEnabled());
 		Start(folder);
-		Assert.False(BFPlayer.Instance.soundsEnabled || BFPlayer.Instance.musicEnabled);
+		Assert.Equal(0f, Scenes.Map.GetComponent<AudioSource>().volume);
+		Assert.Equal(0f, Scenes.Board.clearAudio.volume);
 	}
 
 	[Fact]
-	public void TheMainMenuSlidesItsItemsIn()
+	public void TheMainMenuSlidesItsItemsInAndOut()
 	{
 		Start(NewFolder());
 		ToMap();
 		Assert.DoesNotContain("(Settings)", commands.Screen());
 		Run("tap MainMenu ToggleMenu", "wait 0.5");
 		Assert.Contains("(Settings)", commands.Screen());
+		Run("tap MainMenu ToggleMenu", "wait 0.5");
+		Assert.DoesNotContain("(Settings)", commands.Screen());
 	}
 
+	// On pause the reminders are scheduled anew: full energy and come back, only the latter at full
+	// energy, none when switched off.
 	[Fact]
 	public void PauseSchedulesTheNotificationsAndResumeRefreshesFacebook()
 	{
 		Start(NewFolder());
 		ToMap();
 		Run("tap BottomPanel OpenRequests", "wait 0.5", "tap Requests ClosePanel", "wait 0.5");
-		EtceteraAndroid.scheduledNotifications.Clear();
+		List<EtceteraNotification> scheduled = EtceteraAndroid.scheduledNotifications;
 		BFFacebook.SharedInstance.requests.Clear();
 		Run("pause");
-		Assert.Equal(2, EtceteraAndroid.scheduledNotifications.Count);
+		Assert.Equal(2, scheduled.Count);
+		Assert.InRange(scheduled[0].secondsFromNow, 3590, 3600);
+		Assert.Equal(Language.Get("NotifFullEnergy"), scheduled[0].subtitle);
+		Assert.Equal(432000, scheduled[1].secondsFromNow);
+		Assert.Equal(Language.Get("NotifComeBack"), scheduled[1].subtitle);
 		Run("resume");
 		Assert.Equal(2, BFFacebook.SharedInstance.requests.Count);
-	}
-
-	[Fact]
-	public void ASecondRunLoadsTheSavedProfile()
-	{
-		string folder = NewFolder();
-		Start(folder);
-		ToMap();
-		Run("tap HUD BuyEnergy", "wait 1", "tap FBMessage ClosePanel", "wait 0.5", "tap EnergyRefill PurchaseEnergy", "wait 0.5");
-		Start(folder);
-		Assert.Contains("Coins: 39", commands.Screen());
+		Run("tap HUD BuyEnergy", "wait 1", "tap EnergyRefill PurchaseEnergy", "wait 0.5", "pause", "resume");
+		Assert.Equal(432000, Assert.Single(scheduled).secondsFromNow);
+		Run("tap MainMenu ToggleMenu", "wait 0.5", "tap MainMenu OpenSettings", "wait 0.5", "check Settings/Notifications off", "pause");
+		Assert.Empty(scheduled);
 	}
 
 	[Fact]

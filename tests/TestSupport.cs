@@ -4,16 +4,15 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 
-// A run of the game as the Player hosts it: its scenes on a fresh data folder, its input lines.
-public abstract class PlayerRun : IDisposable
+// Data folders for a test's runs, deleted after it; the engine is cleared.
+public abstract class TempFolders : IDisposable
 {
 	readonly List<string> folders = new List<string>();
-	readonly StringWriter output = new StringWriter();
-	protected Commands commands;
 
-	public void Dispose()
+	public virtual void Dispose()
 	{
 		Host.Reset();
+		Host.DataPath = Path.Combine(Path.GetTempPath(), "game-tests");
 		foreach (string folder in folders) {
 			Directory.Delete(folder, true);
 		}
@@ -21,10 +20,17 @@ public abstract class PlayerRun : IDisposable
 
 	protected string NewFolder()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "player-tests", Guid.NewGuid().ToString("N"));
+		string folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		folders.Add(folder);
 		return folder;
 	}
+}
+
+// A run of the game as the Player hosts it: its scenes on a fresh data folder, its input lines.
+public abstract class PlayerRun : TempFolders
+{
+	readonly StringWriter output = new StringWriter();
+	protected Commands commands;
 
 	// A run of the game on a data folder: the downloading scene, then the map.
 	protected void Start(string folder, string cloud = null, string billing = null)

@@ -162,7 +162,7 @@ public class BFFacebook : MonoBehaviour {
 		FB.GetAppRequests(list => {
 			requests.Clear();
 			foreach (FBAppRequest r in list) {
-				requests.Add(new BFFacebookRequest(r.id, r.from.id, r.from.name, r.message, r.data));
+				requests.Add(new BFFacebookRequest(r.id, r.from.name, r.message, r.data));
 			}
 			this.Changed(OnRequestsChanged);
 		});

@@ -4,14 +4,12 @@
 /// </summary>
 public class BFFacebookRequest {
 	public string id;
-	public string fromId;
 	public string fromName;
 	public string message;
 	public string data;
 
-	public BFFacebookRequest(string id, string fromId, string fromName, string message, string data) {
+	public BFFacebookRequest(string id, string fromName, string message, string data) {
 		this.id = id;
-		this.fromId = fromId;
 		this.fromName = fromName;
 		this.message = message;
 		this.data = data;

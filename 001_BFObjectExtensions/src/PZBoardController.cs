@@ -13,13 +13,13 @@ public class PZBoardController : MonoBehaviour {
 	/// <summary>
 	/// World size of a cell before adjustScale.
 	/// </summary>
-	public const float CELL_SIZE = 0.7f;
+	private const float CELL_SIZE = 0.7f;
 
 	private static PZBoardController _Instance = null;
 
 	public PZLevel level;
 	public PZLevelBlockController[,] levelBlocks = new PZLevelBlockController[DIM, DIM];
-	public PZLevelBgCell[,] bgCells = new PZLevelBgCell[DIM, DIM];
+	private PZLevelBgCell[,] bgCells = new PZLevelBgCell[DIM, DIM];
 	public SpriteRenderer backgroundSpriteRenderer;
 	public float adjustScale = 1f;
 
@@ -746,7 +746,7 @@ public class PZBoardController : MonoBehaviour {
 	/// <summary>
 	/// Whether a swap of two neighbours makes a line, trying each one in the grid.
 	/// </summary>
-	public bool HasPossibleMove() {
+	private bool HasPossibleMove() {
 		for (int r = 0; r < DIM; r++) {
 			for (int c = 0; c < DIM; c++) {
 				for (int d = 0; d < 2; d++) {

@@ -34,15 +34,14 @@ public static class Scenes {
 
 	/// <summary>
 	/// Sets the engine stand-in up for a fresh start of the game on a data folder, as a new process:
-	/// no objects, the scripts' static state cleared, the scene builders registered.
+	/// no objects, the scripts' static state cleared, the scene builders registered. The stand-ins'
+	/// data files default to those in stubs/; cloudData: a file of cloud slots put in the data folder
+	/// as the cloud stand-in's.
 	/// </summary>
-	static readonly string facebookDefault = FB.DataFile, billingDefault = Unibiller.CatalogueFile;
-
-	/// <summary>cloudData: a file of cloud slots put in the data folder as the cloud stand-in's.</summary>
 	public static void Setup(string dataPath, string facebookData = null, string billingData = null, string cloudData = null) {
 		ClearStatics();
-		FB.DataFile = facebookData ?? facebookDefault;
-		Unibiller.CatalogueFile = billingData ?? billingDefault;
+		FB.DataFile = facebookData ?? Path.Combine(RepoRoot, "stubs", "Facebook", "facebook.json");
+		Unibiller.CatalogueFile = billingData ?? Path.Combine(RepoRoot, "stubs", "Unibill", "catalogue.json");
 		Host.Reset();
 		Host.DataPath = dataPath;
 		if (cloudData != null) File.Copy(cloudData, Path.Combine(Host.DataPath, GPGManager.CloudFileName), true);

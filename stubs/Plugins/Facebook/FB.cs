@@ -29,7 +29,7 @@ public static class FB {
 	/// The run's data file: {"me": user, "friends": [user...], "requests": [request...]}, a user
 	/// being {"id", "name", "score"} and a request {"id", "from": user, "message", "data"}.
 	/// </summary>
-	public static string DataFile = FindStubFile("stubs/Facebook/facebook.json");
+	public static string DataFile;
 
 	public static readonly List<FBAppRequest> SentRequests = new List<FBAppRequest>();
 	public static readonly List<int> PostedScores = new List<int>();
@@ -116,13 +116,5 @@ public static class FB {
 
 	static Data Load() {
 		return JsonConvert.DeserializeObject<Data>(File.ReadAllText(DataFile));
-	}
-
-	static string FindStubFile(string relative) {
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent) {
-			string path = Path.Combine(dir.FullName, relative);
-			if (File.Exists(path)) return path;
-		}
-		return relative;
 	}
 }

@@ -27,7 +27,7 @@ public static class Unibiller {
 	/// <summary>
 	/// The catalogue: a JSON array of {"id": product id, "price": localized price text}.
 	/// </summary>
-	public static string CatalogueFile = FindStubFile("stubs/Unibill/catalogue.json");
+	public static string CatalogueFile;
 
 	public static event Action<UnibillState> onBillerReady;
 	public static event Action<PurchasableItem> onPurchaseComplete;
@@ -103,14 +103,6 @@ public static class Unibiller {
 		purchaseCounts[id] = GetPurchaseCount(item) + 1;
 		Debug.Log("Unibill: purchase of " + id + " completed by a test");
 		if (onPurchaseComplete != null) onPurchaseComplete(item);
-	}
-
-	static string FindStubFile(string relative) {
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent) {
-			string path = Path.Combine(dir.FullName, relative);
-			if (File.Exists(path)) return path;
-		}
-		return relative;
 	}
 }
 
