@@ -22,12 +22,6 @@ public class PropertyBinding : MonoBehaviour {
 		if (p.PropertyType == typeof(string)) v = v == null ? "" : v.ToString();
 		if (!Equals(p.GetValue(target, null), v)) p.SetValue(target, v, null);
 	}
-
-	public static PropertyBinding Bind(Component source, string property, Component target, string targetProperty) {
-		var b = target.gameObject.AddComponent<PropertyBinding>();
-		b.source = source; b.property = property; b.target = target; b.targetProperty = targetProperty;
-		return b;
-	}
 }
 
 /// <summary>
