@@ -31,7 +31,7 @@ namespace UnityEngine {
 		public void Stop() { isPlaying = false; }
 	}
 
-	// Nothing sounds: a play is recorded in Host.Played and isPlaying stays on until Stop.
+	// Nothing sounds: isPlaying stays on from Play until Stop.
 	public class AudioSource : Behaviour {
 		internal static List<AudioSource> delayed = new List<AudioSource>();
 		public AudioClip clip;
@@ -39,14 +39,13 @@ namespace UnityEngine {
 		public bool playOnAwake = true;
 		[NonSerialized] float playAt;
 		public bool isPlaying { get; private set; }
-		public void Play() { delayed.Remove(this); isPlaying = clip != null; if (clip != null) Host.Played.Add(clip.name); }
+		public void Play() { delayed.Remove(this); isPlaying = clip != null; }
 		// Audio time is not game time: the delay runs in unscaled time.
 		public void PlayDelayed(float delay) { playAt = Time.realtimeSinceStartup + delay; if (!delayed.Contains(this)) delayed.Add(this); }
 		internal static void PlayDue() {
 			foreach (AudioSource a in delayed.ToArray()) if (!a) delayed.Remove(a); else if (a.playAt <= Time.realtimeSinceStartup) a.Play();
 		}
-		public void PlayOneShot(AudioClip c) { if (c != null) Host.Played.Add(c.name); }
-		public void PlayOneShot(AudioClip c, float volumeScale) { PlayOneShot(c); }
+		public void PlayOneShot(AudioClip c) { }
 		public void Stop() { delayed.Remove(this); isPlaying = false; }
 	}
 

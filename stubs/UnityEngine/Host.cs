@@ -39,8 +39,6 @@ namespace UnityEngine {
 
 		public static List<string> GUIText = new List<string>();
 		public static List<string> Log = new List<string>();
-		// Added to the contract: names of the clips AudioSource played (Play and PlayOneShot), in order.
-		public static List<string> Played = new List<string>();
 		// Added to the contract: the device clock when the run started (taken at each Reset).
 		public static DateTime StartClock { get; private set; } = DateTime.Now;
 		public static float FrameTime { get; set; } = 1f / 30f;
@@ -54,7 +52,7 @@ namespace UnityEngine {
 		public static void Reset() {
 			foreach (GameObject go in objects.Concat(prefabs.Values)) Kill(go);
 			objects.Clear(); destroys.Clear(); AudioSource.delayed.Clear(); coroutines.Clear(); invokes.Clear(); requests.Clear();
-			prefabs.Clear(); scenes.Clear(); assets.Clear(); GUIText.Clear(); Log.Clear(); Played.Clear();
+			prefabs.Clear(); scenes.Clear(); assets.Clear(); GUIText.Clear(); Log.Clear();
 			pendingLevel = null; suspend = 0; StartClock = DateTime.Now;
 			Time.scaled = Time.unscaled = Time.delta = Time.fixedT = 0; Time.frames = 0; Time.inFixed = false;
 			Time.timeScale = 1; Time.fixedDeltaTime = 0.02f; FrameTime = 1f / 30f;
