@@ -71,15 +71,8 @@ public class dfButton : dfControl {
 
 	public dfAtlas Atlas { get { return atlas; } set { atlas = value; } }
 	public string Text { get { return text; } set { text = value; } }
-	public ButtonState State { get { return state; } }
 	public string BackgroundSprite { get { return backgroundSprite; } set { backgroundSprite = value; } }
-	public string FocusSprite { get { return focusSprite; } set { focusSprite = value; } }
-	public string HoverSprite { get { return hoverSprite; } set { hoverSprite = value; } }
 	public string PressedSprite { get { return pressedSprite; } set { pressedSprite = value; } }
-	public string DisabledSprite { get { return disabledSprite; } set { disabledSprite = value; } }
-
-	/// <summary>The atlas item drawn now (see getBackgroundSprite).</summary>
-	public dfAtlas.ItemInfo CurrentSprite { get { return getBackgroundSprite(); } }
 
 	/// <summary>The state's sprite; a state without a sprite name uses the background sprite.</summary>
 	protected internal virtual dfAtlas.ItemInfo getBackgroundSprite() {
