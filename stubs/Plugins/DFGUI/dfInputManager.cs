@@ -10,48 +10,44 @@ using UnityEngine;
 ///     (captured); otherwise to control (null: over none), with OnMouseLeave/OnMouseEnter as it changes.
 ///   dfInputManager.MouseUp(control, position) - OnMouseUp to the pressed control, then OnClick
 ///     (its Click event) if released over it and no move of this press was used (a drag that scrolled).
-/// position: screen pixels, origin bottom-left, as Input.mousePosition. touch: true sends
-/// dfTouchEventArgs. Down, move and up bubble up the parent controls until a handler uses them.
+/// position: screen pixels, origin bottom-left, as Input.mousePosition. Down, move and up bubble up
+/// the parent controls until a handler uses them.
 /// </summary>
 public static class dfInputManager {
 	static dfControl hovered, pressed;
 	static bool pressUsed;
 
-	public static void MouseDown(dfControl control, Vector2 position, bool touch = false) {
+	public static void MouseDown(dfControl control, Vector2 position) {
 		if (control == null || !control.gameObject.activeInHierarchy || !control.IsVisible || !control.IsEnabled) return;
-		hover(control, position, touch);
+		hover(control, position);
 		pressed = control;
 		pressUsed = false;
-		control.OnMouseDown(args(control, position, touch));
+		control.OnMouseDown(new dfMouseEventArgs(control, position));
 	}
 
-	public static void MouseMove(dfControl control, Vector2 position, bool touch = false) {
+	public static void MouseMove(dfControl control, Vector2 position) {
 		if (pressed != null) {
-			dfMouseEventArgs a = args(pressed, position, touch);
+			dfMouseEventArgs a = new dfMouseEventArgs(pressed, position);
 			pressed.OnMouseMove(a);
 			pressUsed |= a.Used;
 			return;
 		}
-		hover(control, position, touch);
-		if (control != null) control.OnMouseMove(args(control, position, touch));
+		hover(control, position);
+		if (control != null) control.OnMouseMove(new dfMouseEventArgs(control, position));
 	}
 
-	public static void MouseUp(dfControl control, Vector2 position, bool touch = false) {
+	public static void MouseUp(dfControl control, Vector2 position) {
 		dfControl p = pressed;
 		pressed = null;
 		if (p == null) return;
-		p.OnMouseUp(args(p, position, touch));
-		if (control == p && !pressUsed && p.IsEnabled) p.OnClick(args(p, position, touch));
+		p.OnMouseUp(new dfMouseEventArgs(p, position));
+		if (control == p && !pressUsed && p.IsEnabled) p.OnClick(new dfMouseEventArgs(p, position));
 	}
 
-	static void hover(dfControl control, Vector2 position, bool touch) {
+	static void hover(dfControl control, Vector2 position) {
 		if (control == hovered) return;
-		if (hovered != null) hovered.OnMouseLeave(args(hovered, position, touch));
+		if (hovered != null) hovered.OnMouseLeave(new dfMouseEventArgs(hovered, position));
 		hovered = control;
-		if (control != null) control.OnMouseEnter(args(control, position, touch));
-	}
-
-	static dfMouseEventArgs args(dfControl source, Vector2 position, bool touch) {
-		return touch ? new dfTouchEventArgs(source, position) : new dfMouseEventArgs(source, position);
+		if (control != null) control.OnMouseEnter(new dfMouseEventArgs(control, position));
 	}
 }
