@@ -11,15 +11,14 @@ public delegate void PropertyChangedEventHandler<T>(dfControl control, T value);
 /// Input.mousePosition. A handler that consumes the event calls Use(), which stops the bubbling.
 /// </summary>
 public class dfMouseEventArgs {
-	public dfControl Source { get; private set; }
 	public Vector2 Position { get; private set; }
 	public bool Used { get; private set; }
-	public dfMouseEventArgs(dfControl source, Vector2 position) { Source = source; Position = position; }
+	public dfMouseEventArgs(Vector2 position) { Position = position; }
 	public void Use() { Used = true; }
 }
 
 public class dfTouchEventArgs : dfMouseEventArgs {
-	public dfTouchEventArgs(dfControl source, Vector2 position) : base(source, position) { }
+	public dfTouchEventArgs(Vector2 position) : base(position) { }
 }
 
 /// <summary>

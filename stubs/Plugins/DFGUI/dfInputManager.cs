@@ -22,32 +22,32 @@ public static class dfInputManager {
 		hover(control, position);
 		pressed = control;
 		pressUsed = false;
-		control.OnMouseDown(new dfMouseEventArgs(control, position));
+		control.OnMouseDown(new dfMouseEventArgs(position));
 	}
 
 	public static void MouseMove(dfControl control, Vector2 position) {
 		if (pressed != null) {
-			dfMouseEventArgs a = new dfMouseEventArgs(pressed, position);
+			dfMouseEventArgs a = new dfMouseEventArgs(position);
 			pressed.OnMouseMove(a);
 			pressUsed |= a.Used;
 			return;
 		}
 		hover(control, position);
-		if (control != null) control.OnMouseMove(new dfMouseEventArgs(control, position));
+		if (control != null) control.OnMouseMove(new dfMouseEventArgs(position));
 	}
 
 	public static void MouseUp(dfControl control, Vector2 position) {
 		dfControl p = pressed;
 		pressed = null;
 		if (p == null) return;
-		p.OnMouseUp(new dfMouseEventArgs(p, position));
-		if (control == p && !pressUsed && p.IsEnabled) p.OnClick(new dfMouseEventArgs(p, position));
+		p.OnMouseUp(new dfMouseEventArgs(position));
+		if (control == p && !pressUsed && p.IsEnabled) p.OnClick(new dfMouseEventArgs(position));
 	}
 
 	static void hover(dfControl control, Vector2 position) {
 		if (control == hovered) return;
-		if (hovered != null) hovered.OnMouseLeave(new dfMouseEventArgs(hovered, position));
+		if (hovered != null) hovered.OnMouseLeave(new dfMouseEventArgs(position));
 		hovered = control;
-		if (control != null) control.OnMouseEnter(new dfMouseEventArgs(control, position));
+		if (control != null) control.OnMouseEnter(new dfMouseEventArgs(position));
 	}
 }
