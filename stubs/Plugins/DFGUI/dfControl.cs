@@ -3,9 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 
-public delegate void MouseEventHandler(dfControl control, dfMouseEventArgs args);
-public delegate void PropertyChangedEventHandler<T>(dfControl control, T value);
-
 /// <summary>
 /// Mouse or touch data handed to a control. Position is in screen pixels, origin bottom-left, as
 /// Input.mousePosition. A handler that consumes the event calls Use(), which stops the bubbling.
@@ -34,8 +31,6 @@ public class dfControl : MonoBehaviour {
 	[SerializeField] protected bool isEnabled = true;
 	[SerializeField] protected float opacity = 1f;
 	[SerializeField] protected Color32 color = new Color32(255, 255, 255, 255);
-
-	public event MouseEventHandler Click;
 
 	public dfControl Parent {
 		get { Transform p = transform.parent; return p == null ? null : p.GetComponent<dfControl>(); }
@@ -186,9 +181,8 @@ public class dfControl : MonoBehaviour {
 		if (!args.Used && p != null) p.OnMouseUp(args);
 	}
 
-	/// <summary>Raises Click, and the dfEventBinding "Click" of this control.</summary>
+	/// <summary>Raises the dfEventBinding "Click" of this control.</summary>
 	protected internal virtual void OnClick(dfMouseEventArgs args) {
-		if (Click != null) Click(this, args);
 		dfEventBinding.Raise(this, "Click", this, args);
 	}
 }

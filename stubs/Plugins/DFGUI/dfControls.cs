@@ -32,17 +32,15 @@ public class dfProgressBar : dfControl {
 	public float Value { get { return rawValue; } set { rawValue = Mathf.Clamp01(value); } }
 }
 
-/// <summary>A click toggles IsChecked; every change raises CheckChanged (and the binding "CheckChanged").</summary>
+/// <summary>A click toggles IsChecked; every change raises the binding "CheckChanged".</summary>
 public class dfCheckbox : dfControl {
 	[SerializeField] protected bool isChecked;
-	public event PropertyChangedEventHandler<bool> CheckChanged;
 
 	public bool IsChecked {
 		get { return isChecked; }
 		set {
 			if (value == isChecked) return;
 			isChecked = value;
-			if (CheckChanged != null) CheckChanged(this, value);
 			dfEventBinding.Raise(this, "CheckChanged", this, value);
 		}
 	}

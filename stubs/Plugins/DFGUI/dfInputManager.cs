@@ -9,7 +9,7 @@ using UnityEngine;
 ///   dfInputManager.MouseMove(control, position) - while pressed the move goes to the pressed control
 ///     (captured); otherwise to control (null: over none), with OnMouseLeave/OnMouseEnter as it changes.
 ///   dfInputManager.MouseUp(control, position) - OnMouseUp to the pressed control, then OnClick
-///     (its Click event) if released over it and no move of this press was used (a drag that scrolled).
+///     (its "Click" bindings) if released over it and no move of this press was used (a drag that scrolled).
 /// position: screen pixels, origin bottom-left, as Input.mousePosition. Down, move and up bubble up
 /// the parent controls until a handler uses them.
 /// </summary>

@@ -4,23 +4,18 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 
-public delegate void TweenNotification(dfTweenPlayableBase sender);
-
 public enum dfTweenLoopType { Once, Loop, PingPong }
 
 /// <summary>
-/// Something that plays over time. When a play runs to its end, TweenCompleted is raised, and so is
-/// every dfEventBinding with EventName "TweenCompleted" on this tween. Stop ends a play without it.
+/// Something that plays over time. When a play runs to its end, every dfEventBinding with EventName
+/// "TweenCompleted" on this tween is raised. Stop ends a play without it.
 /// </summary>
 public abstract class dfTweenPlayableBase : MonoBehaviour {
-	public event TweenNotification TweenCompleted;
-
 	public abstract bool IsPlaying { get; }
 	public abstract void Play();
 	public abstract void Stop();
 
 	protected void onCompleted() {
-		if (TweenCompleted != null) TweenCompleted(this);
 		dfEventBinding.Raise(this, "TweenCompleted", this);
 	}
 }
