@@ -7,8 +7,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 namespace UnityEngine {
-	public enum RuntimePlatform { Android, IPhonePlayer, WindowsEditor, OSXEditor, WindowsWebPlayer, OSXWebPlayer }
-	public enum DeviceType { Unknown, Handheld, Console, Desktop }
+	public enum RuntimePlatform { Android, IPhonePlayer, WindowsWebPlayer, OSXWebPlayer }
+	public enum DeviceType { Handheld, Desktop }
 	public enum SystemLanguage {
 		Afrikaans, Albanian, Arabic, Basque, Bulgarian, Belarusian, Catalan, Chinese, Croatian, Czech, Danish, Dutch, English,
 		Estonian, Faeroese, Farsi, Finnish, French, Gaelic, Irish, German, Greek, Hebrew, Hindi, Hungarian, Icelandic, Indonesian,
@@ -109,10 +109,9 @@ namespace UnityEngine {
 	}
 
 	public static class Input {
-		internal static bool down, pressed, released;
+		internal static bool down, pressed;
 		public static Vector3 mousePosition { get; internal set; }
 		public static bool GetMouseButton(int button) { return button == 0 && down; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && pressed; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && released; }
 	}
 }

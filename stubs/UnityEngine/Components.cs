@@ -24,11 +24,9 @@ namespace UnityEngine {
 	public class ParticleSystemRenderer : Renderer { }
 
 	public class ParticleSystem : Component {
-		public bool isPlaying { get; private set; }
 		// Unity adds the renderer together with the particle system.
 		public Renderer renderer { get { return GetComponent<Renderer>() ?? gameObject.AddComponent<ParticleSystemRenderer>(); } }
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
+		public void Play() { }
 	}
 
 	// Nothing sounds: isPlaying stays on from Play until Stop.

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's immediate-mode GUI: GUI.Label, GUIStyle, TextAnchor (not Unity itself).
 namespace UnityEngine {
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { UpperLeft }
 
 	public class GUIStyleState {
 		public Color textColor = new Color(0, 0, 0);
@@ -14,7 +14,6 @@ namespace UnityEngine {
 
 	// What OnGUI draws is kept in Host.GUIText for the frame.
 	public static class GUI {
-		public static void Label(Rect position, string text) { Host.GUIText.Add(text); }
 		public static void Label(Rect position, string text, GUIStyle style) { Host.GUIText.Add(text); }
 	}
 }

@@ -56,7 +56,7 @@ namespace UnityEngine {
 			pendingLevel = null; suspend = 0; StartClock = DateTime.Now;
 			Time.scaled = Time.unscaled = Time.delta = Time.fixedT = 0; Time.frames = 0; Time.inFixed = false;
 			Time.timeScale = 1; Time.fixedDeltaTime = 0.02f; FrameTime = 1f / 30f;
-			Input.mousePosition = Vector3.zero; Input.down = Input.pressed = Input.released = false;
+			Input.mousePosition = Vector3.zero; Input.down = Input.pressed = false;
 			SetScreen(720, 1280);
 			Platform = RuntimePlatform.Android;
 			Application.targetFrameRate = -1;
@@ -73,7 +73,6 @@ namespace UnityEngine {
 		public static void SetMouse(Vector3 position, bool down) {
 			Input.mousePosition = position;
 			if (down && !Input.down) Input.pressed = true;
-			if (!down && Input.down) Input.released = true;
 			Input.down = down;
 		}
 
@@ -106,7 +105,7 @@ namespace UnityEngine {
 			GUIText.Clear();
 			Each("OnGUI");
 			EndOfFrame();
-			Input.pressed = Input.released = false;
+			Input.pressed = false;
 		}
 
 		static void Each(string message) {
@@ -218,12 +217,12 @@ namespace UnityEngine {
 
 		internal static void StopCoroutines(MonoBehaviour b) { foreach (Coroutine c in coroutines) if (c.owner == b) c.done = true; }
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method) {
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine) {
 			if (!owner.gameObject.activeInHierarchy) {
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var c = new Coroutine { owner = owner, routine = routine, method = method };
+			var c = new Coroutine { owner = owner, routine = routine };
 			coroutines.Add(c);
 			Step(c);
 			return c;
@@ -246,7 +245,7 @@ namespace UnityEngine {
 			try { more = c.routine.MoveNext(); } catch (Exception e) { Debug.LogException(e); more = false; }
 			if (!more) { c.done = true; return; }
 			object w = c.routine.Current;
-			if (w is IEnumerator) w = StartCoroutine(c.owner, (IEnumerator)w, null);
+			if (w is IEnumerator) w = StartCoroutine(c.owner, (IEnumerator)w);
 			c.wait = w;
 			if (w is WaitForSeconds) c.resumeAt = Time.time + ((WaitForSeconds)w).seconds;
 		}
@@ -269,7 +268,7 @@ namespace UnityEngine {
 			if (m == null) return;
 			try {
 				var e = m.Invoke(b, args) as IEnumerator;
-				if (e != null) StartCoroutine(b, e, message);
+				if (e != null) StartCoroutine(b, e);
 			} catch (TargetInvocationException e) {
 				Debug.LogException(e.InnerException);
 			}

@@ -6,16 +6,11 @@ namespace UnityEngine {
 	public class MonoBehaviour : Behaviour {
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 
-		public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine, null); }
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value) {
-			object r = Host.Call(this, methodName, value == null ? new object[0] : new[] { value }, true);
-			var e = r as IEnumerator;
+		public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
+		public Coroutine StartCoroutine(string methodName) {
+			var e = Host.Call(this, methodName, new object[0], true) as IEnumerator;
 			if (e == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			return Host.StartCoroutine(this, e, methodName);
-		}
-		public void StopCoroutine(string methodName) {
-			foreach (Coroutine c in Host.coroutines) if (c.owner == this && c.method == methodName) c.done = true;
+			return Host.StartCoroutine(this, e);
 		}
 		public void StopAllCoroutines() { Host.StopCoroutines(this); }
 
@@ -23,7 +18,6 @@ namespace UnityEngine {
 		public void InvokeRepeating(string methodName, float time, float repeatRate) {
 			Host.invokes.Add(new Host.Invocation { owner = this, method = methodName, at = Time.time + time, rate = repeatRate });
 		}
-		public void CancelInvoke() { Host.invokes.RemoveAll(i => i.owner == this); }
 		public void CancelInvoke(string methodName) { Host.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
 	}
 
@@ -32,7 +26,6 @@ namespace UnityEngine {
 	public sealed class Coroutine : YieldInstruction {
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string method;
 		internal object wait;
 		internal float resumeAt;
 		internal int frame;

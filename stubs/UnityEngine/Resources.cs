@@ -47,8 +47,8 @@ namespace UnityEngine {
 		// A blank asset of the asked art type (a Texture2D when any Object is asked for).
 		internal static Object Placeholder(Type type, string name) {
 			Object o = null;
-			if (type == typeof(Sprite)) o = new Sprite { texture = new Texture2D(64, 64) { name = name } };
-			else if (type.IsAssignableFrom(typeof(Texture2D))) o = new Texture2D(64, 64);
+			if (type == typeof(Sprite)) o = new Sprite { texture = new Texture2D { name = name } };
+			else if (type.IsAssignableFrom(typeof(Texture2D))) o = new Texture2D();
 			else if (type == typeof(AudioClip)) o = new AudioClip();
 			else if (type == typeof(Material)) o = new Material();
 			if (o != null) o.name = name;
@@ -67,17 +67,11 @@ namespace UnityEngine {
 		readonly byte[] data;
 		internal TextAsset(byte[] data) { this.data = data; }
 		public string text { get { return new UTF8Encoding(false).GetString(data).TrimStart('\uFEFF'); } }
-		public byte[] bytes { get { return data; } }
 	}
 
-	public class Texture : Object {
-		public virtual int width { get; set; }
-		public virtual int height { get; set; }
-	}
+	public class Texture : Object { }
 
-	public class Texture2D : Texture {
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-	}
+	public class Texture2D : Texture { }
 
 	public class Sprite : Object {
 		public Texture2D texture { get; internal set; }

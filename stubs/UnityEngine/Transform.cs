@@ -4,8 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-	public enum Space { World, Self }
-
 	public class Transform : Component, IEnumerable {
 		public Vector3 localPosition { get; set; }
 		public Quaternion localRotation { get; set; } = Quaternion.identity;
@@ -30,23 +28,13 @@ namespace UnityEngine {
 		}
 		static float Div(float a, float b) { return b == 0 ? 0 : a / b; }
 
-		public void Rotate(Vector3 euler) { Rotate(euler, Space.Self); }
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-		public void Rotate(Vector3 euler, Space space) {
-			Quaternion q = Quaternion.Euler(euler.x, euler.y, euler.z);
-			if (space == Space.Self) localRotation = localRotation * q;
-			else rotation = q * rotation;
-		}
+		// About the transform's own axes.
+		public void Rotate(float x, float y, float z) { localRotation = localRotation * Quaternion.Euler(x, y, z); }
 
 		public Transform parent { get { return parentT; } set { SetParent(value, true); } }
 		public Transform root { get { return parentT == null ? this : parentT.root; } }
-		public Transform Find(string name) {
-			foreach (Transform c in children) if (c.name == name) return c;
-			return null;
-		}
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
-		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays) {
 			for (Transform t = p; t != null; t = t.parentT) if (t == this) throw new ArgumentException("A transform can't be its own ancestor.");
 			Vector3 pos = position, scale = lossyScale;

@@ -41,7 +41,6 @@ namespace UnityEngine {
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1 : 0; } }
 		public string error { get { return err; } }
-		public byte[] bytes { get { return data; } }
 		public string text { get { return new UTF8Encoding(false).GetString(data).TrimStart('\uFEFF'); } }
 		public AssetBundle assetBundle { get { return done && err == null ? new AssetBundle(data) : null; } }
 		public void Dispose() { Host.requests.Remove(this); }
