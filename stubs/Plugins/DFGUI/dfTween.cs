@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 
-public enum dfTweenLoopType { Once, Loop, PingPong }
+public enum dfTweenLoopType { Once, PingPong }
 
 /// <summary>
 /// Something that plays over time. When a play runs to its end, every dfEventBinding with EventName
@@ -24,7 +24,7 @@ public abstract class dfTweenPlayableBase : MonoBehaviour {
 /// Moves a member of Target from StartValue to EndValue over Length seconds of real time (Time.realtimeSinceStartup,
 /// driven by Update), after StartDelay; Play puts the start value at once. Target null means the
 /// dfControl on this GameObject; MemberName null means the tween's default member (a property or field).
-/// Once ends with the end value and completes; Loop and PingPong repeat until stopped.
+/// Once ends with the end value and completes; PingPong goes back and forth until stopped.
 /// </summary>
 public abstract class dfTweenComponentBase : dfTweenPlayableBase {
 	public Component Target;

@@ -5,8 +5,7 @@ using UnityEngine;
 public class EtceteraNotification {
 	public int id;
 	public long secondsFromNow;
-	public string title, subtitle, tickerText, extraData;
-	public int requestCode;
+	public string subtitle;
 }
 
 public static class EtceteraAndroid {
@@ -20,7 +19,7 @@ public static class EtceteraAndroid {
 	/// Answers the notification's id; ids increase from 1 over the run.
 	/// </summary>
 	public static int scheduleNotification(long secondsFromNow, string title, string subtitle, string tickerText, string extraData, int requestCode) {
-		EtceteraNotification n = new EtceteraNotification { id = ++lastId, secondsFromNow = secondsFromNow, title = title, subtitle = subtitle, tickerText = tickerText, extraData = extraData, requestCode = requestCode };
+		EtceteraNotification n = new EtceteraNotification { id = ++lastId, secondsFromNow = secondsFromNow, subtitle = subtitle };
 		scheduledNotifications.Add(n);
 		Debug.Log("EtceteraAndroid: notification " + n.id + " in " + secondsFromNow + " s: " + title + " - " + subtitle);
 		return n.id;

@@ -14,7 +14,6 @@ public class FBUser {
 public class FBAppRequest {
 	public string id;
 	public FBUser from;
-	public string[] to;
 	public string message;
 	public string data;
 	public string title;
@@ -48,8 +47,6 @@ public static class FB {
 		get { return Path.Combine(Application.persistentDataPath, "FacebookDeletedRequests.txt"); }
 	}
 
-	public static bool IsInitialized { get; private set; }
-
 	public static bool IsLoggedIn {
 		get { return File.Exists(SessionFile); }
 	}
@@ -59,7 +56,6 @@ public static class FB {
 	}
 
 	public static void Init(Action onInitComplete) {
-		IsInitialized = true;
 		Debug.Log("FB: initialised");
 		if (onInitComplete != null) onInitComplete();
 	}
@@ -103,7 +99,7 @@ public static class FB {
 	/// SentRequests.
 	/// </summary>
 	public static void AppRequest(string message, string[] to, string data, string title, Action callback) {
-		SentRequests.Add(new FBAppRequest { id = "sent" + (SentRequests.Count + 1), from = Load().me, to = to, message = message, data = data, title = title });
+		SentRequests.Add(new FBAppRequest { id = "sent" + (SentRequests.Count + 1), from = Load().me, message = message, data = data, title = title });
 		Debug.Log("FB: request sent: " + title + " - " + message);
 		if (callback != null) callback();
 	}
