@@ -108,7 +108,14 @@ public class PZGameDataSaver : BFSingleton<PZGameDataSaver>
         LoadData(DataPath);
         return true;
       } catch (Exception e) {
-        try { if (RestoreBackupFile()) { LoadData(DataPath); return true; } } catch (Exception) {}
+        try {
+          if (RestoreBackupFile()) {
+            LoadData(DataPath);
+            return true;
+          }
+        } catch (Exception backupError) {
+          BFDebug.NotUsed(backupError);
+        }
         this.Notify(OnErrorWhileLoading, e);
         return false;
       }
