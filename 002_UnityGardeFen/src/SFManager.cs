@@ -171,7 +171,11 @@ namespace UnityGardeFen
             }
             
             SFCVTVariables.Instance.InitVariables();
-            if (!instance.IsTestedForSample()) instance.SetSampledUser(instance.SampleUser()); // sampled once per install, at the rate just set
+            // The user is sampled once per install, at the rate just set.
+            if (!instance.IsTestedForSample())
+            {
+                instance.SetSampledUser(instance.SampleUser());
+            }
             // The stored manifest is loaded first so experiments and winners are usable before, or
             // without, a backend answer.
             instance.loadStoredManifest();
