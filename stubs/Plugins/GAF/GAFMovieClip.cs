@@ -1,4 +1,4 @@
-// Stand-in for GAF's movie clip player (GAFMovieClip, GAFWrapMode): keeps the wrap mode and whether it plays, draws nothing (not GAF itself).
+// Stand-in for GAF's movie clip player (GAFMovieClip, GAFWrapMode): keeps the sequence, the wrap mode and whether it plays, draws nothing (not GAF itself).
 using System;
 using UnityEngine;
 
@@ -13,12 +13,14 @@ public class GAFMovieClip : MonoBehaviour {
 
 	public event Action<GAFMovieClip> on_stop_play;
 
+	public string sequence { get; private set; }
 	public GAFWrapMode wrapMode { get; private set; }
 	public bool isPlaying { get; private set; }
 
 	float playedTime;
 
 	public void setSequence(string name, bool autoPlay) {
+		sequence = name;
 		playedTime = 0f;
 		isPlaying = autoPlay;
 	}
