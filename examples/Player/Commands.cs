@@ -110,13 +110,15 @@ public class Commands {
 			.Where(b => b.EventName == "Click" && b.MethodName == method).Select(b => (dfControl)b.Source).ToList();
 		if (buttons.Count == 0) throw new InvalidOperationException("no button for " + method + " on " + path);
 		dfControl button = buttons.FirstOrDefault(b => Unpressable(b) == null) ?? buttons[0];
-		if (Unpressable(button) != null) throw new InvalidOperationException(path + "'s " + method + " button is " + Unpressable(button));
+		string why = Unpressable(button);
+		if (why != null) throw new InvalidOperationException(path + "'s " + method + " button is " + why);
 		Scenes.Click(button);
 	}
 
 	void Check(string path, bool on) {
 		dfCheckbox box = Reachable(path).GetComponentInChildren<dfCheckbox>();
-		if (Unpressable(box) != null) throw new InvalidOperationException(path + " is " + Unpressable(box));
+		string why = Unpressable(box);
+		if (why != null) throw new InvalidOperationException(path + " is " + why);
 		if (box.IsChecked != on) Scenes.Click(box);
 	}
 
