@@ -107,16 +107,14 @@ public class GardeFenTests : TempFolders, IClassFixture<GardeFenBackendFixture>
 		Assert.Null(Start(null, "wrong-key").initExperiment("data"));
 	}
 
-	[Fact]
-	public void BackendThatDoesNotAnswerInTime_EndsInAnError()
+	// Runs with the backend setting pointed at a listener that takes the connection and never answers.
+	void WithSilentBackend(Action run)
 	{
 		TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
 		silent.Start();
 		Environment.SetEnvironmentVariable("GARDEFEN_BACKEND_URL", "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
 		try {
-			Start(null, KEY, new Hashtable { { "backendTimeout", 1 } });
-			Assert.True(failed);
-			Assert.Contains("timeout", errorMessage);
+			run();
 		} finally {
 			Environment.SetEnvironmentVariable("GARDEFEN_BACKEND_URL", fixture.Url);
 			silent.Stop();
@@ -124,20 +122,24 @@ public class GardeFenTests : TempFolders, IClassFixture<GardeFenBackendFixture>
 	}
 
 	[Fact]
+	public void BackendThatDoesNotAnswerInTime_EndsInAnError()
+	{
+		WithSilentBackend(() => {
+			Start(null, KEY, new Hashtable { { "backendTimeout", 1 } });
+			Assert.True(failed);
+			Assert.Contains("timeout", errorMessage);
+		});
+	}
+
+	[Fact]
 	public void StoredManifest_ServesExperimentsBeforeTheBackendAnswers()
 	{
 		string folder = NewFolder();
 		string first = Start(folder).initExperiment("keep").name;
-		TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
-		silent.Start();
-		Environment.SetEnvironmentVariable("GARDEFEN_BACKEND_URL", "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
-		try {
+		WithSilentBackend(() => {
 			Assert.Equal(first, Start(folder, KEY, null, null, false).initExperiment("keep").name);
 			Assert.Contains("&an=GardeFen%20Tests&", LatestUrl);
-		} finally {
-			Environment.SetEnvironmentVariable("GARDEFEN_BACKEND_URL", fixture.Url);
-			silent.Stop();
-		}
+		});
 	}
 
 	[Fact]
