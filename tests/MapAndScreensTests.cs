@@ -214,4 +214,22 @@ public class MapAndScreensTests : PlayerRun
 		Assert.False(splash);
 		Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(BFScenesManager)));
 	}
+
+	// A scene may wake a managed control before its scenes manager: the control gets the scene's manager.
+	[Fact]
+	public void AManagedControlWakingFirstGetsTheScenesManager()
+	{
+		Scenes.Setup(NewFolder());
+		BFScenesManager manager = null;
+		Host.RegisterScene("Panels", () => {
+			dfPanel panel = new GameObject("Panel").AddComponent<dfPanel>();
+			panel.gameObject.AddComponent<BFManagedControl>().introTween = panel.gameObject.AddComponent<dfTweenVector3>();
+			manager = new GameObject("ScenesManager").AddComponent<BFScenesManager>();
+			manager.guiManager = new GameObject("UI Root").AddComponent<dfGUIManager>();
+		});
+		Application.LoadLevel("Panels");
+		Host.Frame();
+		Assert.True(manager);
+		Assert.Same(manager, BFScenesManager.SharedInstance);
+	}
 }

@@ -79,7 +79,7 @@ public class BFScenesManager : MonoBehaviour {
 	/// </summary>
 	void Awake ()
 	{
-		if (_SharedInstance == null) {
+		if (_SharedInstance == null || _SharedInstance == this) {
 			_SharedInstance = this;
 			DontDestroyOnLoad (gameObject);
 		} else
@@ -128,7 +128,7 @@ public class BFScenesManager : MonoBehaviour {
 			if (_SharedInstance == null) {
 				lock (_Lock) {
 					if (_SharedInstance == null) {
-						_SharedInstance = new BFScenesManager ();
+						_SharedInstance = (BFScenesManager)FindObjectOfType(typeof(BFScenesManager));
 					}
 				}
 			}
