@@ -193,6 +193,18 @@ public class MapAndScreensTests : PlayerRun
 	}
 
 	[Fact]
+	public void ASpinCalledAgainMidTurnEndsAtItsStartingRotation()
+	{
+		BFRotateAnimator spinner = new GameObject("Cell").AddComponent<BFRotateAnimator>();
+		Quaternion start = spinner.transform.rotation;
+		spinner.AnimatedRotate();
+		Host.Run(0.1f);
+		spinner.AnimatedRotate();
+		Host.Run(1);
+		Assert.Equal(start, spinner.transform.rotation);
+	}
+
+	[Fact]
 	public void APanelToggleHidesAndShowsItsPanel()
 	{
 		dfPanel panel = new GameObject("Panel").AddComponent<dfPanel>();

@@ -25,11 +25,12 @@ public class BFRotateAnimator : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Each call starts another coroutine. Overlapping calls share lerpAmount, and each one also
-	/// rotates the object.
+	/// A call during a spin keeps the saved starting rotation and starts the turn over in place of
+	/// the running one.
 	/// </summary>
 	public void AnimatedRotate () {
-		originalRotation = transform.rotation;
+		if (lerpAmount >= 1f) originalRotation = transform.rotation;
+		StopAllCoroutines();
 		lerpAmount = 0f;
 		StartCoroutine(Rotate());
 	}
