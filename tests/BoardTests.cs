@@ -120,6 +120,18 @@ public class BoardTests : PlayerRun
 		Assert.Contains("avatar at node 2", screen);
 	}
 
+	// A replay from Level Complete: the avatar reaches the unlocked node once the map shows again,
+	// and the completion is reported once.
+	[Fact]
+	public void AReplayAfterTheWinReportsTheCompletionOnceTheAvatarArrives()
+	{
+		Run("swap 4 3 4 4", "wait 10", "swap 4 7 4 8", "wait 10", "swap 1 2 0 2", "wait 10", "swap 1 6 0 6", "wait 10");
+		Host.Log.Clear();
+		Run("tap LevelComplete Replay", "wait 3", "swap 4 3 4 4", "wait 10", "tap Gameplay OpenPause", "tap Pause Quit", "wait 1");
+		Assert.Contains("avatar at node 2", commands.Screen());
+		Assert.Single(Host.Log, line => line == "Playhaven: content request 'lvl_complete'");
+	}
+
 	[Fact]
 	public void OutOfMovesOpensPreGameOverThenLevelFailed()
 	{

@@ -391,6 +391,7 @@ public class PZMapScrollerController : MonoBehaviour {
 					return;
 				}
 				Playhaven.sendContentRequest("lvl_complete",false,true,null);
+				return;
 			}
 		}
 		PZMapController mapScene2 = BFScenesManager.SharedInstance.GetControl("Map").GetComponent<PZMapController>();
