@@ -75,7 +75,7 @@ public class GameTests : TempFolders
 	}
 
 	[Fact]
-	public void CorruptSave_FallsBackToTheBackup()
+	public void CorruptSave_FallsBackToTheBackup_AndWithoutOneToANewProfile()
 	{
 		string folder = NewFolder();
 		BFPlayer player = NewPlayer(folder);
@@ -84,6 +84,12 @@ public class GameTests : TempFolders
 		File.WriteAllText(Path.Combine(folder, "Player.txt"), "{not a save");
 
 		Assert.Equal(100, NewPlayer(folder).coins);
+
+		File.WriteAllText(Path.Combine(folder, "Player.txt"), "{not a save");
+		File.WriteAllText(Path.Combine(folder, "Player.txt.BACKUP"), "{not a save");
+		player = NewPlayer(folder);
+		Assert.Equal(75, player.coins);
+		Assert.True(player.hasUnlockedLevel(1));
 	}
 
 	[Fact]

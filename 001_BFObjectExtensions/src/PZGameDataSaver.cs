@@ -31,10 +31,8 @@ public class PZGameDataSaver : BFSingleton<PZGameDataSaver>
 	/// Version migration runs after loading, so new fields are filled in on top of the loaded data.
 	/// </summary>
 	public void Initialize() {      
-		if (!HasSavedData) {
+		if (!HasSavedData || !Load()) {
 			BFPlayer.Instance.LoadDefaultData();
-		} else {
-			Load();
 		}
     if (GameVersionHasChangedAndHasSavedData) {
       BFPlayer.Instance.LoadDefaultDataForNewFields();
