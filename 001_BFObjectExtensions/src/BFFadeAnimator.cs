@@ -58,6 +58,7 @@ public class BFFadeAnimator : MonoBehaviour {
         from = 1f;
         to = 0f;
 		hasToDestroyOnEnd = destroyOnEnd;
+        StopAllCoroutines();
         StartCoroutine(Fade());
 	}
 	
@@ -79,6 +80,7 @@ public class BFFadeAnimator : MonoBehaviour {
         from = 0f;
         to = 1f;
             
+        StopAllCoroutines();
         StartCoroutine(Fade());
 	}
 }

@@ -58,6 +58,7 @@ public class BFMoveAnimator : MonoBehaviour {
 			lerpAmount = 0f;
 			
 			totalDistance = Vector2.Distance(startPos, endPos);
+			direction = Vector3.Normalize(endPos - startPos) * 0.25f;
 		
 		} else if (bounce && lerpAmount < 2f){ 
 			if (playSfxOnEnd) {

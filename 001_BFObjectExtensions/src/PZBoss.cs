@@ -210,7 +210,7 @@ public class PZBoss : MonoBehaviour
         b = board.LevelBlockControllerAt(r, c);
       }
 
-      if (b != null && b.Type <= LevelBlockType.Purple && !board.isBlockInfected(b)) {
+      if (b != null && b.Type <= LevelBlockType.Purple && b.Movable && !board.isBlockInfected(b)) {
         StartCoroutine(AttackAt(board, r, c));
       }
       

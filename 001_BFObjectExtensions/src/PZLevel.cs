@@ -83,10 +83,12 @@ public class PZLevel : MonoBehaviour
           if (aCell.Equals("97")) {
             positionEnabled[j, i] = false;
             positionPurpleClear[j, i] = false;
+            positionPassThrough[j, i] = false;
           }
           else if (aCell.Equals("98")) {
             positionEnabled[j, i] = false;
             positionPassThrough[j, i] = true;
+            positionPurpleClear[j, i] = true;
           }
           else {
             positionPassThrough[j, i] = false;

@@ -47,7 +47,7 @@ namespace BFObjectExtensions
 			}
 		}
 	
-		public static void Notify<T, T1, T2>( this object o, Action<T,T1> a, T param, T1 param1 )
+		public static void Notify<T, T1>( this object o, Action<T,T1> a, T param, T1 param1 )
 		{
 			if ( a != null )
 			{
