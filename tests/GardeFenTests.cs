@@ -191,7 +191,7 @@ public class GardeFenTests : TempFolders, IClassFixture<GardeFenBackendFixture>
 		Assert.Contains("&an=GardeFen%20Tests&av=0.5.1&sr=720x1280&ul=", LatestUrl);
 		Assert.EndsWith("&t=event&ec=tracking&ea=variant&el=coins&ev=3&cd3=__sf_noOverflow&cd2=__sf_noSplitKey", LatestUrl);
 
-		variation.trackTime("level", 1500);
+		variation.trackTime("level", 1499.6);
 		Assert.EndsWith("&t=timing&utc=tracking&utt=1500&utl=variant&utv=level&cd2=__sf_noSplitKey", LatestUrl);
 
 		variation.endVariation();
@@ -287,15 +287,19 @@ public class GardeFenTests : TempFolders, IClassFixture<GardeFenBackendFixture>
 		Assert.Equal("kept", Start().initExperiment("deleted").name);
 	}
 
+	// A phone's screen, numbers that could read as dates, and two experiments with one script, one
+	// of them started in 2024.
 	[Fact]
 	public void TargetingScripts_CompareNumbersStringsFlagsAndDates()
 	{
-		SFManager manager = Start();
+		SFManager manager = Start(null, KEY, null, m => PlayerPrefs.SetString("__sf_cvt_experiments_start_times", "{\"since_a\":\"2024-06-01\"}"));
 		manager.setCustomTargeting("tLevel", 12);
 		manager.setCustomTargeting("tName", "bob");
 		manager.setCustomTargeting("tVip", true);
 		manager.setCustomTargeting("tJoined", "2020-01-01");
 		Assert.Equal("pass", manager.initExperiment("targeting").name);
+		Assert.Equal("old", manager.initExperiment("since_a").name);
+		Assert.Equal("new", manager.initExperiment("since_b").name);
 	}
 
 	[Fact]

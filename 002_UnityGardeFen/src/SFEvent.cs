@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -251,9 +252,8 @@ namespace UnityGardeFen
 				Dictionary<string,string> gaParams = GetGAParams(property);
 				gaParams.Add("t","timing");
 				gaParams.Add("utc", timingCategory);
-				// Formatted with the current culture, so a comma decimal separator can appear in
-				// the value.
-				gaParams.Add("utt", timingTime.ToString());
+				// Whole milliseconds in the invariant culture, as the Measurement Protocol takes them.
+				gaParams.Add("utt", Math.Round(timingTime).ToString(CultureInfo.InvariantCulture));
 				gaParams.Add("utl", timingLabel);
 				gaParams.Add("utv", timingName);
 				
@@ -305,9 +305,7 @@ namespace UnityGardeFen
 				yield break;
 			}
 			
-			// string.Format ignores the "%@" tokens, so the header text is sent literally with no
-			// values filled in.
-			string userAgent = string.Format ("GoogleAnalytics/3.0 (%@; U; %@; %@; %@)", SystemInfo.operatingSystem, SystemInfo.operatingSystem, LanguageISOString, SystemInfo.deviceModel);
+			string userAgent = string.Format ("GoogleAnalytics/3.0 ({0}; U; {1}; {2}; {3})", SystemInfo.operatingSystem, SystemInfo.operatingSystem, LanguageISOString, SystemInfo.deviceModel);
 			var headers = new Hashtable();
 			headers.Add("User-Agent", userAgent);
 			WWW request = null;

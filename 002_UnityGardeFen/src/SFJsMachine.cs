@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace UnityGardeFen
@@ -97,6 +98,13 @@ namespace UnityGardeFen
 			{
 				return testedValidationScripts[rawString];
 			}
+			// The parser's result depends on the experiment's own variables, so it is kept per
+			// experiment; the plugin's results above are kept per script.
+			string cacheKey = experimentName + ":" + rawString;
+			if(testedValidationScripts.ContainsKey(cacheKey))
+			{
+				return testedValidationScripts[cacheKey];
+			}
 
 			// On iOS only the plugin result counts; if it has not arrived yet, the user passes
 			// rather than waiting.
@@ -128,7 +136,7 @@ namespace UnityGardeFen
 			}
 
 			// Add, not indexer: a cache hit returns earlier, so the key is new here.
-			testedValidationScripts.Add(rawString, scriptSuccess);
+			testedValidationScripts.Add(cacheKey, scriptSuccess);
 			return scriptSuccess;
 		}
 
@@ -143,6 +151,11 @@ namespace UnityGardeFen
 			{
 				return testedKeyScripts[rawString];
 			}
+			string cacheKey = experimentName + ":" + rawString;
+			if(testedKeyScripts.ContainsKey(cacheKey))
+			{
+				return testedKeyScripts[cacheKey];
+			}
 
 			if(Application.platform == RuntimePlatform.IPhonePlayer)
 			{
@@ -156,7 +169,7 @@ namespace UnityGardeFen
 				StringSplitOptions.RemoveEmptyEntries);
 			if(pairScriptKey.Length < 1)
 			{
-				testedKeyScripts[rawString] = new List<string>();
+				testedKeyScripts[cacheKey] = new List<string>();
 				return new List<string>();
 			}
 
@@ -196,7 +209,7 @@ namespace UnityGardeFen
 				}
 			}
 
-			testedKeyScripts[rawString] = keys;
+			testedKeyScripts[cacheKey] = keys;
 			return keys;
 		}
 
@@ -285,22 +298,22 @@ namespace UnityGardeFen
 		}
 
 		/// <summary>
-		/// Order matters: date before float, so a value parsing as both is treated as a date.
-		/// Parsing uses the current culture.
+		/// Order matters: float before date, so a number such as 5.3 is never read as a date.
+		/// Numbers parse in the invariant culture, as the rules write them; dates in the current one.
 		/// </summary>
 		private static object TryGuessType(string varToTest)
 		{
+			//try float, if number then OK
+			float floatValue;
+			if(float.TryParse(varToTest, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue))
+			{
+				return floatValue;
+			}
+			
 			DateTime dtValue;
 			if(DateTime.TryParse(varToTest, out dtValue))
 			{
 				return dtValue;
-			}
-			
-			//try float, if number then OK
-			float floatValue;
-			if(float.TryParse(varToTest, out floatValue))
-			{
-				return floatValue;
 			}
 			
 			//try bool
