@@ -109,9 +109,9 @@ public class BFCloud
 		if ( !isOnline () ) return false;		
 		
 		string json = loadPlayerData ();
-		BFPlayer localPlayer = new BFPlayer ();	
-		localPlayer.DeserializeFromJSON (json);
-		return !localPlayer.Equals(p);
+		BFPlayer cloudPlayer = new BFPlayer ();	
+		cloudPlayer.DeserializeFromJSON (json);
+		return !cloudPlayer.Equals(p);
 	}
 	
 	public bool hasData ()

@@ -659,9 +659,9 @@ public class BFPlayer : IJSONSerializable
 		else
 		{
 			var timeSpan = ( now - lastConsumable1Update );
-			var number = timeSpan.TotalSeconds * CONST_CONSUMABLE1_RECHARGE_VALUE / CONST_CONSUMABLE1_RECHARGE_SECONDS;
+			var consumablesToAdd = timeSpan.TotalSeconds * CONST_CONSUMABLE1_RECHARGE_VALUE / CONST_CONSUMABLE1_RECHARGE_SECONDS;
 			
-			if ( number >= 1 )
+			if ( consumablesToAdd >= 1 )
 			{
 				addConsumable1( );
 				lastConsumable1Update = now;

@@ -97,13 +97,13 @@ public class PZEnergyRefillController : MonoBehaviour {
 	}
 
 	private void PlayPurchaseSfx(){
-		AudioClip stepSound = (AudioClip) Resources.Load("SFX/coin", typeof(AudioClip));
+		AudioClip coinSound = (AudioClip) Resources.Load("SFX/coin", typeof(AudioClip));
 		// A throwaway AudioSource per purchase, removed after two seconds so repeated buys do not
 		// pile up components.
 		AudioSource component = (AudioSource)gameObject.AddComponent<AudioSource>();
 		component.playOnAwake = false;
 		AudioSource source = component;
-			source.clip = stepSound;
+			source.clip = coinSound;
 			source.volume = (BFPlayer.Instance.soundsEnabled ? 1f : 0f);
 			source.Play();
 		Destroy(component, 2f);

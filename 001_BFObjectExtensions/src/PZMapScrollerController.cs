@@ -417,11 +417,11 @@ public class PZMapScrollerController : MonoBehaviour {
 	}
 
 	private void PlayUnlockSfx(){
-		AudioClip stepSound = (AudioClip) Resources.Load("SFX/node_unlock", typeof(AudioClip));
+		AudioClip unlockSound = (AudioClip) Resources.Load("SFX/node_unlock", typeof(AudioClip));
 		AudioSource component = (AudioSource)gameObject.AddComponent<AudioSource>();
 		component.playOnAwake = false;
 		AudioSource source = component;
-			source.clip = stepSound;
+			source.clip = unlockSound;
 			source.volume = (BFPlayer.Instance.soundsEnabled ? 1f : 0f);
 			source.Play();
 		Destroy(component, 2f);

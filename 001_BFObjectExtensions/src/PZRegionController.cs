@@ -29,10 +29,10 @@ public class PZRegionController : MonoBehaviour {
 	/// Matches nodes by object name, which is the level number as text; inactive nodes are
 	/// included.
 	/// </summary>
-	public BFLevelNode GetNode(string regionNr){
+	public BFLevelNode GetNode(string nodeName){
 		BFLevelNode[] nodes = GetComponentsInChildren<BFLevelNode>(true);
 		foreach (BFLevelNode node in nodes){
-			if (node.name.Equals(regionNr)) return node;
+			if (node.name.Equals(nodeName)) return node;
 		}
 		return null;
 	}

@@ -29,9 +29,9 @@ public class PZRequestsController : MonoBehaviour {
 	public void UpdateData() {
 		// Every old cell is removed and destroyed before rebuilding from the current requests.
 		cells.AddRange(panel.Controls);
-		foreach(dfControl spr in cells) {
-			panel.RemoveControl(spr);
-			Destroy(spr.gameObject);
+		foreach(dfControl cell in cells) {
+			panel.RemoveControl(cell);
+			Destroy(cell.gameObject);
 		}
 
 		panel.ScrollPosition = Vector2.zero;
@@ -40,9 +40,9 @@ public class PZRequestsController : MonoBehaviour {
 		dfControl ctrl;
 		foreach(BFFacebookRequest rqst in BFFacebook.SharedInstance.requests) {
 			ctrl = panel.AddPrefab(Resources.Load<GameObject>("RequestCellPanel"));
-			var ar = ctrl.GetComponent<PZRequestCellController>();
-			ar.UpdateWithRequest(rqst);
-			ar.checkboxChanged += HandleChildCheckboxChanged;
+			var cellController = ctrl.GetComponent<PZRequestCellController>();
+			cellController.UpdateWithRequest(rqst);
+			cellController.checkboxChanged += HandleChildCheckboxChanged;
 		}
 
 		noRequestsLabel.IsVisible = BFFacebook.SharedInstance.requests.Count == 0;
@@ -54,11 +54,11 @@ public class PZRequestsController : MonoBehaviour {
 
 		cells.AddRange(panel.Controls);
 		foreach(dfControl ctrl in cells) {
-			var ar = ctrl.GetComponent<PZRequestCellController>();
+			var cellController = ctrl.GetComponent<PZRequestCellController>();
 
 			// get the ones that are checked
-			if (ar.selectedCheckbox.IsChecked) {
-				rqsts.Add(ar.request);
+			if (cellController.selectedCheckbox.IsChecked) {
+				rqsts.Add(cellController.request);
 			}
 		}
 
@@ -75,8 +75,8 @@ public class PZRequestsController : MonoBehaviour {
 		bool check = !this.selectAllCheckbox.IsChecked;
 		cells.AddRange(panel.Controls);
 		foreach(dfControl ctrl in cells) {
-			var ar = ctrl.GetComponent<PZRequestCellController>();
-			ar.selectedCheckbox.IsChecked = check;
+			var cellController = ctrl.GetComponent<PZRequestCellController>();
+			cellController.selectedCheckbox.IsChecked = check;
 		}
 
 		cells.Clear();
@@ -88,8 +88,8 @@ public class PZRequestsController : MonoBehaviour {
 		bool check = true;
 		cells.AddRange(panel.Controls);
 		foreach(dfControl ctrl in cells) {
-			var ar = ctrl.GetComponent<PZRequestCellController>();
-			if (!ar.selectedCheckbox.IsChecked) {
+			var cellController = ctrl.GetComponent<PZRequestCellController>();
+			if (!cellController.selectedCheckbox.IsChecked) {
 				check = false;
 				break;
 			}

@@ -118,12 +118,12 @@ namespace UnityGardeFen
 			if(deviceType == "Handheld")
 			{
 				// Uses the shorter screen side, so the result does not depend on rotation.
-				float orientation = (Screen.width > Screen.height) ? Screen.height : Screen.width;
+				float shorterSide = (Screen.width > Screen.height) ? Screen.height : Screen.width;
 				
 				float pixelDensity = Screen.dpi == 0 ? 160 : Screen.dpi;
 				// Converts to density-independent units at 160 dpi; dpi 0 (unknown) is treated as
 				// 160. Example: 1080 px at 480 dpi gives 360, so "phone".
-				float physicalSize = orientation / (pixelDensity / 160);
+				float physicalSize = shorterSide / (pixelDensity / 160);
 				
 				deviceType = (physicalSize < 600) ? "phone" : "pad";
 			}
