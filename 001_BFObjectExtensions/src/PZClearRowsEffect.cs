@@ -13,7 +13,7 @@ public class PZClearRowsEffect : PZConsumableEffect {
 		PZLevelBlockController block = board.LevelBlockControllerAt(r, c);
 		// Tapping an empty cell or having no charges left does nothing and spends nothing.
 		if (block != null && this.Count > 0) {
-			PZPowerUpPanelController powerUpPanel = ((Component)BFScenesManager.SharedInstance.GetControl("PowerUpPanel")).GetComponent<PZPowerUpPanelController>();
+			PZPowerUpPanelController powerUpPanel = BFScenesManager.SharedInstance.GetControl("PowerUpPanel").GetComponent<PZPowerUpPanelController>();
 			powerUpPanel.TweenClose();
 			
 			AlreadyUsed = true;

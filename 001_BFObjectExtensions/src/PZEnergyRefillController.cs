@@ -100,7 +100,7 @@ public class PZEnergyRefillController : MonoBehaviour {
 		AudioClip coinSound = (AudioClip) Resources.Load("SFX/coin", typeof(AudioClip));
 		// A throwaway AudioSource per purchase, removed after two seconds so repeated buys do not
 		// pile up components.
-		AudioSource component = (AudioSource)gameObject.AddComponent<AudioSource>();
+		AudioSource component = gameObject.AddComponent<AudioSource>();
 		component.playOnAwake = false;
 		AudioSource source = component;
 			source.clip = coinSound;

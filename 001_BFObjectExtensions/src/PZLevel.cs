@@ -444,7 +444,7 @@ public class PZLevel : MonoBehaviour
     // uniform.
     for (int i=0; i<colorsEnabled * 2; i++) {
       object aux = blockTypeArray[i];
-      int j = (int)UnityEngine.Random.Range(0, colorsEnabled * 2);
+      int j = UnityEngine.Random.Range(0, colorsEnabled * 2);
       blockTypeArray[i] = blockTypeArray[j];
       blockTypeArray[j] = aux;
     }

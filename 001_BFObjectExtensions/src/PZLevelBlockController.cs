@@ -89,11 +89,11 @@ public class PZLevelBlockController : MonoBehaviour {
 		
 		if (this.playClear3 > 0) {
 			// Pitch rises 0.1 per combo level, capped at 2.0 by Clamp01. For example, 4 gives 1.4.
-			board.comboAudio.pitch = 1.0f + Mathf.Clamp01((float)(this.playClear3 * 0.1f));
+			board.comboAudio.pitch = 1.0f + Mathf.Clamp01(this.playClear3 * 0.1f);
 			board.comboAudio.PlayOneShot (board.sfxCombo1);
 			board.clearAudio.PlayOneShot (board.clearAudio.clip);
 		} else 	if (this.playClear4 > 0 || this.playClear5 > 0) {
-			board.comboAudio.pitch = 1.0f + Mathf.Clamp01((float)((this.playClear4 + this.playClear5) * 0.1f));
+			board.comboAudio.pitch = 1.0f + Mathf.Clamp01((this.playClear4 + this.playClear5) * 0.1f);
 			board.comboAudio.PlayOneShot (board.sfxCombo2);
 			board.clearAudio.PlayOneShot (board.clearAudio.clip);
 		}

@@ -418,7 +418,7 @@ public class PZMapScrollerController : MonoBehaviour {
 
 	private void PlayUnlockSfx(){
 		AudioClip unlockSound = (AudioClip) Resources.Load("SFX/node_unlock", typeof(AudioClip));
-		AudioSource component = (AudioSource)gameObject.AddComponent<AudioSource>();
+		AudioSource component = gameObject.AddComponent<AudioSource>();
 		component.playOnAwake = false;
 		AudioSource source = component;
 			source.clip = unlockSound;

@@ -48,7 +48,7 @@ public class PZMoreMovesEffect : PZConsumableEffect {
         tweenLeave.Play();
         if (board.InputEnabled && this.Count > 0)
         {
-            PZPowerUpPanelController powerUpPanel = ((Component)BFScenesManager.SharedInstance.GetControl("PowerUpPanel")).GetComponent<PZPowerUpPanelController>();
+            PZPowerUpPanelController powerUpPanel = BFScenesManager.SharedInstance.GetControl("PowerUpPanel").GetComponent<PZPowerUpPanelController>();
             powerUpPanel.TweenClose();
 
             AlreadyUsed = true;

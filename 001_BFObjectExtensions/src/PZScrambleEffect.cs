@@ -21,7 +21,7 @@ public class PZScrambleEffect : PZConsumableEffect {
 		
 		if (board.InputEnabled && this.Count > 0)
 		{
-			PZPowerUpPanelController powerUpPanel = ((Component)BFScenesManager.SharedInstance.GetControl("PowerUpPanel")).GetComponent<PZPowerUpPanelController>();
+			PZPowerUpPanelController powerUpPanel = BFScenesManager.SharedInstance.GetControl("PowerUpPanel").GetComponent<PZPowerUpPanelController>();
 		powerUpPanel.TweenClose();
 			
 			AlreadyUsed = true;

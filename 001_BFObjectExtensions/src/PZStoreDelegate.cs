@@ -81,7 +81,7 @@ public class PZStoreDelegate : MonoBehaviour
 		AudioSource coinSource;
 		
 		AudioClip clip = (AudioClip)Resources.Load("SFX/coin", typeof(AudioClip));
-		AudioSource soundTrackObject =  (AudioSource) gameObject.AddComponent<AudioSource>();
+		AudioSource soundTrackObject =  gameObject.AddComponent<AudioSource>();
 		soundTrackObject.playOnAwake = false;
 		coinSource = soundTrackObject;
 		coinSource.clip = clip;

@@ -390,7 +390,7 @@ public class PZTutorialController : MonoBehaviour {
 			for(int j=0; j<9; j++) {
 				// levelBlocks takes its indices in the opposite order to SetTileState, hence [j,
 				// i] for cell (i, j).
-				PZLevelBlockController block = board.levelBlocks[j, i] as PZLevelBlockController;
+				PZLevelBlockController block = board.levelBlocks[j, i];
 				if(block != null && board.isBlockInfected(block)) {
 					SetTileState(false, i, j);
 				}
@@ -476,7 +476,7 @@ public class PZTutorialController : MonoBehaviour {
 		
 		for(int i=0; i<9; i++) {
 			for(int j=0; j<9; j++) {
-				PZLevelBlockController block = board.levelBlocks[j, i] as PZLevelBlockController;
+				PZLevelBlockController block = board.levelBlocks[j, i];
 				if(block != null && block.Type == LevelBlockType.basic_5) {
 					SetTileState(false, i, j);
 				}
