@@ -61,8 +61,7 @@ public class BFCloud
 	/// </summary>
 	public bool isAskUserEnabled ()
 	{     
-		int value = UnityEngine.PlayerPrefs.GetInt (PROPERTY_ASK_USER_DISABLED);	
-		return value == 0;
+		return UnityEngine.PlayerPrefs.GetInt (PROPERTY_ASK_USER_DISABLED) == 0;
 	}
 
 	public void setAskUserEnabled (bool enabled)
@@ -74,8 +73,7 @@ public class BFCloud
 	public bool isAutosaveEnabled ()
 	{     
 		// A missing key reads as 0, so autosave is off by default.
-		int value = UnityEngine.PlayerPrefs.GetInt (PROPERTY_AUTOSAVE);	
-		return value == 1;
+		return UnityEngine.PlayerPrefs.GetInt (PROPERTY_AUTOSAVE) == 1;
 	}
 
 	public void setAutosaveEnabled (bool autosave)

@@ -30,8 +30,7 @@ public class BFLevelNode : dfButton {
       if (_level == 0) {
         string name = transform.name;
         int nameNumber = 0;
-        bool canParse = int.TryParse(name, out nameNumber);
-        if (canParse) {
+        if (int.TryParse(name, out nameNumber)) {
           _level = nameNumber;
         }
       }

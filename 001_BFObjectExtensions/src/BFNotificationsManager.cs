@@ -56,8 +56,7 @@ public class BFNotificationsManager : MonoBehaviour
   /// A missing key reads as 0, so notifications are enabled by default.
   /// </summary>
   public static bool isNotificationEnabled() {
-    int notif = PlayerPrefs.GetInt(NOTIFICATION_OFF);
-    return (notif == 0);
+    return PlayerPrefs.GetInt(NOTIFICATION_OFF) == 0;
   }
   
   public static void setNotificationEnabled(bool enabled) {

@@ -91,8 +91,7 @@ public class BFPlayer : IJSONSerializable
 	/// </summary>
 	public void LoadDefaultData( )
 	{
-		CurrentBundleVersion me = new CurrentBundleVersion();
-		GameVersion = me.version;
+		GameVersion = new CurrentBundleVersion().version;
 
 		lastEnergyUpdate = DateTime.MinValue;
 		lastConsumable1Update = DateTime.MinValue;
@@ -450,8 +449,7 @@ public class BFPlayer : IJSONSerializable
 			return new TimeSpan( 0 );
 		}
 		
-		var time = new TimeSpan(0,0,secondsUntilNextConsumable1Recharge());
-		return time;
+		return new TimeSpan(0,0,secondsUntilNextConsumable1Recharge());
 	}
     public BFInventory inventory
     {
@@ -575,8 +573,7 @@ public class BFPlayer : IJSONSerializable
 
 	public bool hasUnlockedLevel( int level )
 	{
-		var unlocked = inventory.GetResourceValue( PROPERTY_LEVEL_UNLOCKED + level ) == 1;
-		return unlocked;
+		return inventory.GetResourceValue( PROPERTY_LEVEL_UNLOCKED + level ) == 1;
 	}
 
 	public void unlockLevel( int level )

@@ -201,8 +201,7 @@ public class BFScenesManager : MonoBehaviour {
   }
   
   private void PushControlWithName(string name) {
-    dfControl control = ControlWithName(name);
-    PushControl(control);
+    PushControl(ControlWithName(name));
   }
   
   
@@ -278,8 +277,7 @@ public class BFScenesManager : MonoBehaviour {
   }
   
   private void LoadControl(string controlName) {
-    dfControl control = ControlWithName(controlName);
-    LoadControl(control);
+    LoadControl(ControlWithName(controlName));
   }
 	
 	private bool hasLoadedControl (dfControl control)

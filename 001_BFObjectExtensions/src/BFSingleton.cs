@@ -18,8 +18,7 @@ public abstract class BFSingleton< T > : Object where T: new()
 	        // creating.
 	        if( _SharedInstance == null )
 	        {
-	            var typeInstance = System.Activator.CreateInstance< T >( );
-		        _SharedInstance = typeInstance;    
+	            _SharedInstance = System.Activator.CreateInstance< T >( );
 	        }
 	        
 	        return _SharedInstance;

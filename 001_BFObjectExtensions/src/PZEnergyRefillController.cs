@@ -57,8 +57,7 @@ public class PZEnergyRefillController : MonoBehaviour {
 			}
 			// Only minutes and seconds are shown, so a wait of an hour or more would lose its
 			// hours.
-			string result = string.Format("{0:D2}:{1:D2}",timeLeft.Minutes,timeLeft.Seconds);
-			return result;
+			return string.Format("{0:D2}:{1:D2}",timeLeft.Minutes,timeLeft.Seconds);
 		}}
 
 	public string Coins {get{ 
@@ -102,10 +101,9 @@ public class PZEnergyRefillController : MonoBehaviour {
 		// pile up components.
 		AudioSource component = gameObject.AddComponent<AudioSource>();
 		component.playOnAwake = false;
-		AudioSource source = component;
-			source.clip = coinSound;
-			source.volume = (BFPlayer.Instance.soundsEnabled ? 1f : 0f);
-			source.Play();
+		component.clip = coinSound;
+		component.volume = (BFPlayer.Instance.soundsEnabled ? 1f : 0f);
+		component.Play();
 		Destroy(component, 2f);
 	}
 

@@ -91,8 +91,7 @@ public class PZGameDataSaver : BFSingleton<PZGameDataSaver>
     string playerEncodedJSON = File.ReadAllText(path);
     string playerJSON = playerEncodedJSON.Base64Decode();
     
-    BFPlayer temp = BFPlayer.Instance;
-    temp.DeserializeFromJSON(playerJSON);
+    BFPlayer.Instance.DeserializeFromJSON(playerJSON);
     
     this.Notify(OnDataLoaded);
     return true;

@@ -45,8 +45,7 @@ public class PZHUDController : MonoBehaviour
 			if (span.TotalSeconds == 0) {
 				return Language.Get("HUDLabelEnergyFull");
 			}
-			string timeLeft = String.Format("{0:D2}:{1:D2}", span.Minutes, span.Seconds);
-			return timeLeft;
+			return String.Format("{0:D2}:{1:D2}", span.Minutes, span.Seconds);
 		}
 	}
 	

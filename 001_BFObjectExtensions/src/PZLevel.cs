@@ -68,8 +68,7 @@ public class PZLevel : MonoBehaviour
     {
       // Newlines become tabs, so the whole file becomes one flat field list indexed by row*width +
       // column.
-      string theText = theLevelFile.text.Replace("\n","\t");
-      levelFields = theText.Split("\t"[0]);
+      levelFields = theLevelFile.text.Replace("\n","\t").Split("\t"[0]);
       
       for (int i = 0; i < PZBoardController.DIM; i++) {
         for (int j = 0; j < PZBoardController.DIM; j++) {

@@ -149,8 +149,7 @@ public class PZLevelCompleteController : MonoBehaviour {
 		var mapController = BFScenesManager.SharedInstance.GetControl("Map").GetComponent<PZMapController>();
 		// The map enters the next node by itself once this panel is popped.
 		mapController.autoEnterNextNode = true;
-		var scenesManager = BFScenesManager.SharedInstance;
-		scenesManager.PopControl(GetComponent<dfPanel>());
+		BFScenesManager.SharedInstance.PopControl(GetComponent<dfPanel>());
 	}
 
 	public void OnEnable() {

@@ -19,8 +19,7 @@ public class PZLevelObstacleSwapper : PZLevelBgCell {
 		
 		// Only basic colours cycle. With colorsEnabled 4, type 3 becomes (3+1)%4 = 0.
 		if (block != null && block.Type <= LevelBlockType.basic_6) {
-			int t = (((int)block.Type + 1)) % board.level.colorsEnabled;
-			block.Type = (LevelBlockType)(t);
+			block.Type = (LevelBlockType)(((int)block.Type + 1) % board.level.colorsEnabled);
 			
 			block.ScaleUpDown();
 		}

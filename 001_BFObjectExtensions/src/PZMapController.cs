@@ -14,8 +14,7 @@ public class PZMapController : BFGUIController {
 		// hasPlayedLvl1 lasts only for this instance, so returning from level 1 shows the map
 		// instead of starting the level again.
 		if (hasPlayedLvl1 || BFPlayer.Instance.hasUnlockedLevel(2)) {
-        	AudioClip audioClip = (AudioClip)Resources.Load("Music/puzzle_map",typeof(AudioClip));
-			audio.clip = audioClip;
+        	audio.clip = (AudioClip)Resources.Load("Music/puzzle_map",typeof(AudioClip));
 			audio.Play();	
 			hasPlayedLvl1 = true;
 		} else {

@@ -420,10 +420,9 @@ public class PZMapScrollerController : MonoBehaviour {
 		AudioClip unlockSound = (AudioClip) Resources.Load("SFX/node_unlock", typeof(AudioClip));
 		AudioSource component = gameObject.AddComponent<AudioSource>();
 		component.playOnAwake = false;
-		AudioSource source = component;
-			source.clip = unlockSound;
-			source.volume = (BFPlayer.Instance.soundsEnabled ? 1f : 0f);
-			source.Play();
+		component.clip = unlockSound;
+		component.volume = (BFPlayer.Instance.soundsEnabled ? 1f : 0f);
+		component.Play();
 		Destroy(component, 2f);
 	}
 }

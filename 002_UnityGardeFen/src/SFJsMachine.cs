@@ -204,8 +204,7 @@ namespace UnityGardeFen
 				if(RunBooleanScript(withoutQoutesCondition, allParams))
 				{
 					string removeExcaping = ordKeyValue.Replace("\\\"", "");
-					string fail2 = removeExcaping.Trim(new char[] {'\"'});
-					keys.Add (fail2);
+					keys.Add (removeExcaping.Trim(new char[] {'\"'}));
 				}
 			}
 

@@ -407,8 +407,7 @@ namespace UnityGardeFen
 		/// </summary>
 		public string PropertyForExperimentNamed(string experimentName)
 		{
-			string property = GetString(PROPERTY_KEY + experimentName);
-			return property;
+			return GetString(PROPERTY_KEY + experimentName);
 		}
 
 		public void SetPropertyForExperimentNamed(string property, string experimentName)

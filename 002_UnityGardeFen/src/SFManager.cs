@@ -504,8 +504,7 @@ namespace UnityGardeFen
             
             if(options.ContainsKey("sampleRate") && (options["sampleRate"] is float))
             {
-                double val = Convert.ToDouble(options["sampleRate"]);
-                sampleRate = (float)val;
+                sampleRate = (float)Convert.ToDouble(options["sampleRate"]);
             }
 
         }
@@ -545,8 +544,7 @@ namespace UnityGardeFen
         /// </summary>
         private bool SampleUser()
         {
-            bool sampled = random.NextDouble() < _sampleRate;
-            return sampled;
+            return random.NextDouble() < _sampleRate;
         }
 
 
