@@ -113,7 +113,7 @@ public class BFPlayer : IJSONSerializable
 
 		inventory.AddCoins( 75 );
 
-		energy=5;
+		energy=CONST_ENERGY_MAX;
 	}
 	
 	public void LoadDefaultDataForNewFields( )

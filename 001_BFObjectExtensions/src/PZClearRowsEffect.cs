@@ -24,7 +24,7 @@ public class PZClearRowsEffect : PZConsumableEffect {
 			
 			// The board is 9 by 9; ClearBlockAt takes column first, so (i, r) sweeps row r and (c,
 			// i) sweeps column c. The crossing cell is cleared twice.
-			for (int i = 0; i < 9; i++)
+			for (int i = 0; i < PZBoardController.DIM; i++)
 			{
 				board.ClearBlockAt(i, r);
 				board.ClearBlockAt(c, i);

@@ -24,8 +24,8 @@ public class PZEnergyRefillController : MonoBehaviour {
 		BFPlayer.Instance.onPlayerChanged += onPlayerChanged;
 		// Both buttons are dimmed at five or more energy, matching the early returns in AskEnergy
 		// and PurchaseEnergy.
-		buyBtn.Opacity = (BFPlayer.Instance.energy < 5) ? 1f : 0.2f;
-		askBtn.Opacity = (BFPlayer.Instance.energy < 5) ? 1f : 0.2f;
+		buyBtn.Opacity = (BFPlayer.Instance.energy < BFPlayer.CONST_ENERGY_MAX) ? 1f : 0.2f;
+		askBtn.Opacity = (BFPlayer.Instance.energy < BFPlayer.CONST_ENERGY_MAX) ? 1f : 0.2f;
 		// Delayed half a second so the Facebook message opens after this popup has appeared.
 		Invoke("DelayedEnabled",0.5f);
 	}
@@ -69,7 +69,7 @@ public class PZEnergyRefillController : MonoBehaviour {
 	}
 	public void AskEnergy(){
 		BFPlayer player = BFPlayer.Instance;
-		if (player.energy >= 5) return;
+		if (player.energy >= BFPlayer.CONST_ENERGY_MAX) return;
 
 		if (!FB.IsLoggedIn){
 			PZEvent.TrackEvent(PZEvent.Facebook.EnergyRefill.Login);
@@ -80,7 +80,7 @@ public class PZEnergyRefillController : MonoBehaviour {
 
 	public void PurchaseEnergy(){
 		BFPlayer player = BFPlayer.Instance;
-		if (player.energy >= 5) return;
+		if (player.energy >= BFPlayer.CONST_ENERGY_MAX) return;
 
 		if (player.coins >= REFILL_ENERGY_COST){
 			// Energy is added before coins are spent; the cost check above keeps spendCoins within

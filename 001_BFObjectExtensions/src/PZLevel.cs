@@ -14,7 +14,7 @@ public class PZLevel : MonoBehaviour
   /// The level file is a table 13 fields wide, read row by row. Cell (row, col) is at row*13 + col.
   /// </summary>
   private static int levelFileWidth = 13;
-  public bool[,] positionEnabled = new bool[9, 9] { {true, true, true, true, true, true, true, true, true},
+  public bool[,] positionEnabled = new bool[PZBoardController.DIM, PZBoardController.DIM] { {true, true, true, true, true, true, true, true, true},
                                                     {true, true, true, true, true, true, true, true, true},
                                                     {true, true, true, true, true, true, true, true, true},
                                                     {true, true, true, true, true, true, true, true, true},
@@ -24,9 +24,9 @@ public class PZLevel : MonoBehaviour
                                                     {true, true, true, true, true, true, true, true, true},
                                                     {true, true, true, true, true, true, true, true, true} };
                 // Mark positions in red as non presentable
-  public bool[,] positionPassThrough = new bool[9, 9];
+  public bool[,] positionPassThrough = new bool[PZBoardController.DIM, PZBoardController.DIM];
                 // Mark positions in blue as passthrough
-  public bool[,] positionPurpleClear = new bool[9, 9] { {true, true, true, true, true, true, true, true, true},
+  public bool[,] positionPurpleClear = new bool[PZBoardController.DIM, PZBoardController.DIM] { {true, true, true, true, true, true, true, true, true},
                                                         {true, true, true, true, true, true, true, true, true},
                                                         {true, true, true, true, true, true, true, true, true},
                                                         {true, true, true, true, true, true, true, true, true},

@@ -12,8 +12,8 @@ public class PZLevelPowerUpAllColor : PZLevelBgCell {
 		board.tile2Audio.PlayOneShot (board.tile2Audio.clip);
 		
 		// This loop reuses fields r and c as counters, so both are left at 9 after it runs.
-		for (r = 0; r < 9; r++) {
-			for (c = 0; c < 9; c++) {
+		for (r = 0; r < PZBoardController.DIM; r++) {
+			for (c = 0; c < PZBoardController.DIM; c++) {
 				PZLevelBlockController block = board.levelBlocks[c, r];
 				
 				if (block != null && block.Type == clearedType) {

@@ -16,7 +16,7 @@ public class PZLevelPowerUpCross : PZLevelBgCell {
 		StartCoroutine(ShowFxThenDestroyOn(board));
 		// Blocks are cleared at once while the effects run in the coroutine; the crossing cell is
 		// cleared twice.
-		for (int i = 0; i < 9; i++) {
+		for (int i = 0; i < PZBoardController.DIM; i++) {
 			board.ClearBlockAt(i, r);
 			board.ClearBlockAt(c, i);
 		}

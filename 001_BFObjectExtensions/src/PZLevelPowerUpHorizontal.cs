@@ -14,7 +14,7 @@ public class PZLevelPowerUpHorizontal : PZLevelBgCell {
 	public override void TriggerOn(PZBoardController board)
 	{
 		StartCoroutine(ShowFxThenDestroyOn(board));
-		for (int i = 0; i < 9; i++) {
+		for (int i = 0; i < PZBoardController.DIM; i++) {
 			board.ClearBlockAt(i, r);
 		}
 	}

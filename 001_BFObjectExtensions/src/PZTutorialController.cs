@@ -386,8 +386,8 @@ public class PZTutorialController : MonoBehaviour {
 		ShowTutorialOverlays();
 		
 		// Only in-board cells, 0 to 8, are checked.
-		for(int i=0; i<9; i++) {
-			for(int j=0; j<9; j++) {
+		for(int i=0; i<PZBoardController.DIM; i++) {
+			for(int j=0; j<PZBoardController.DIM; j++) {
 				// levelBlocks takes its indices in the opposite order to SetTileState, hence [j,
 				// i] for cell (i, j).
 				PZLevelBlockController block = board.levelBlocks[j, i];
@@ -474,8 +474,8 @@ public class PZTutorialController : MonoBehaviour {
 		SetTileState(false, 4, 5);
 		SetTileState(false, 5, 4);
 		
-		for(int i=0; i<9; i++) {
-			for(int j=0; j<9; j++) {
+		for(int i=0; i<PZBoardController.DIM; i++) {
+			for(int j=0; j<PZBoardController.DIM; j++) {
 				PZLevelBlockController block = board.levelBlocks[j, i];
 				if(block != null && block.Type == LevelBlockType.basic_5) {
 					SetTileState(false, i, j);
