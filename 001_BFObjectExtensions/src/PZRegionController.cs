@@ -71,13 +71,13 @@ public class PZRegionController : MonoBehaviour {
 						GameObject original = Resources.Load<GameObject>("Regions/FriendAvatar");
 						levelPortait = theSprite.AddPrefab(original);
 						levelPortraits[levelStr] = levelPortait;
-						levelPortait.GetComponent<BFFriendPortrait>().friendIds.Add(pair.Key.ToString());
+						levelPortait.GetComponent<BFFriendPortrait>().friendIds.Add(pair.Key);
 						levelPortait.Size = AvatarSprite.Size * 0.75f;
 						levelPortait.RelativePosition = level.RelativePosition + FriendAvatarOffset();
 						// Placed just behind the player's avatar.
 						levelPortait.ZOrder = AvatarSprite.ZOrder - 1;
 					} else {
-						levelPortait.GetComponent<BFFriendPortrait>().friendIds.Add(pair.Key.ToString());
+						levelPortait.GetComponent<BFFriendPortrait>().friendIds.Add(pair.Key);
 					}
 					friends.Add(pair.Key);
 				}

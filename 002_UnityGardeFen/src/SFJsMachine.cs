@@ -178,8 +178,7 @@ namespace UnityGardeFen
 			Dictionary<string, string> allParams = SFCVTVariables.Instance.ToDictionary(experimentName);
 
 			// "key":"value", split per node
-			string withoutKeyBrackets = pairScriptKey[0];
-			string withoutArrayBrackets = withoutKeyBrackets.TrimStart(new char[] {'[','{'}).TrimEnd(new char[] {'}',']'});
+			string withoutArrayBrackets = pairScriptKey[0].TrimStart(new char[] {'[','{'}).TrimEnd(new char[] {'}',']'});
 
 			string[] manyNodes = withoutArrayBrackets.Split(new string[] {"},{"}, StringSplitOptions.RemoveEmptyEntries);
 

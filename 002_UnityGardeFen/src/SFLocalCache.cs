@@ -254,8 +254,7 @@ namespace UnityGardeFen
 					return false;
 				}
 
-				int sampled = GetInt(IS_SAMPLED);
-				return sampled != 0;
+				return GetInt(IS_SAMPLED) != 0;
 			}
 		}
 

@@ -146,8 +146,7 @@ namespace UnityGardeFen
                 string[] list = key.Split (new char[]{ ',' });
                 List<string> finalList = new List<string> (list.Length);
                 for (int i = 0; i < list.Length; i++) {
-                    string nKey = list [i].Trim (new char[]{ '"' });
-                    finalList.Add (nKey);
+                    finalList.Add (list [i].Trim (new char[]{ '"' }));
                 }
                 SFJsMachine.SetKeyScriptResult (scriptName, finalList);
             }
