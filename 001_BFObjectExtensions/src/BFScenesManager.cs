@@ -255,16 +255,16 @@ public class BFScenesManager : MonoBehaviour {
 	/// </summary>
 	private void EnableTopControl ()
 	{
-    dfControl unloadedControl = ControlsStack[ControlsStack.Count - 1];
-    unloadedControl.Enable ();
+    dfControl topControl = ControlsStack[ControlsStack.Count - 1];
+    topControl.Enable ();
     
-    PlaceOverlayForControl(unloadedControl);
+    PlaceOverlayForControl(topControl);
 	}
 	
 	private void DisableTopControl ()
 	{
-		dfControl unloadedControl = ControlsStack[ControlsStack.Count - 1];
-		unloadedControl.Disable ();
+		dfControl topControl = ControlsStack[ControlsStack.Count - 1];
+		topControl.Disable ();
 	}
 	
 	/// <summary>

@@ -231,12 +231,12 @@ public class PZLevel : MonoBehaviour
   public void SpawnInitialPowerUpsAndObstaclesIn(PZBoardController board) {
     for (int i = 0; i < PZBoardController.DIM; i++) {
       for (int j = 0; j < PZBoardController.DIM; j++) {
-        string powerUpCell = levelFields[(PZBoardController.DIM-1 - i)*levelFileWidth + j];
-        int powerUp = int.Parse(powerUpCell);
+        string blockCell = levelFields[(PZBoardController.DIM-1 - i)*levelFileWidth + j];
+        int blockCode = int.Parse(blockCell);
         
         // Spawn Block or bg cell from level
-        if (powerUp < 96 && powerUp >= 0) { // 96 is spot swapper
-          board.SpawnBlock((LevelBlockType)powerUp, i, j);
+        if (blockCode < 96 && blockCode >= 0) { // 96 is spot swapper
+          board.SpawnBlock((LevelBlockType)blockCode, i, j);
         }
         
         // The background layer is stored as a second grid right below the block grid. Row DIM*2-i
@@ -252,9 +252,9 @@ public class PZLevel : MonoBehaviour
   
   // Check if block in a position corresponds to type defined by level
   public bool IsHardcodedBlock(int r, int c, LevelBlockType type) {
-    string powerUpCell = levelFields[(PZBoardController.DIM-1 - r)*levelFileWidth + c];
-    int powerUp = int.Parse(powerUpCell);
-    return powerUp == (int)type;
+    string blockCell = levelFields[(PZBoardController.DIM-1 - r)*levelFileWidth + c];
+    int blockCode = int.Parse(blockCell);
+    return blockCode == (int)type;
   }
 
   

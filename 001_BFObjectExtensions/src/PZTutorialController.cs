@@ -289,12 +289,12 @@ public class PZTutorialController : MonoBehaviour {
 	/// </summary>
 	private void SetTileState (bool state, int r, int c) {
 		
-		int tile_size = 11;
+		int gridWidth = 11;
 	
 		r++;
 		c++;
 		
-		SpriteRenderer tile = tileOverlays[c+r*tile_size] as SpriteRenderer;
+		SpriteRenderer tile = tileOverlays[c+r*gridWidth] as SpriteRenderer;
 		
 		tile.gameObject.SetActive(state);
 	}
