@@ -27,7 +27,7 @@ public static class Scenes {
 	public static string RepoRoot {
 		get {
 			for (string d = AppContext.BaseDirectory; d != null; d = Path.GetDirectoryName(d))
-				if (Directory.Exists(Path.Combine(d, "001_BFObjectExtensions"))) return d;
+				if (Directory.Exists(Path.Combine(d, "Assets"))) return d;
 			return Directory.GetCurrentDirectory();
 		}
 	}
@@ -45,7 +45,7 @@ public static class Scenes {
 		Host.Reset();
 		Host.DataPath = dataPath;
 		if (cloudData != null) File.Copy(cloudData, Path.Combine(Host.DataPath, GPGManager.CloudFileName), true);
-		Host.ResourcesPath = Path.Combine(RepoRoot, "001_BFObjectExtensions", "Resources");
+		Host.ResourcesPath = Path.Combine(RepoRoot, "Assets", "Resources");
 		Roots.Clear();
 		Fixed.Clear();
 		while (File.Exists(Path.Combine(Host.ResourcesPath, "Levels", "Level" + (shippedLevels + 1) + ".txt"))) shippedLevels++;
