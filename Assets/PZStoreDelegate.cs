@@ -78,16 +78,13 @@ public class PZStoreDelegate : MonoBehaviour
 	private void PlayPurchaseSfx()
 	{
 		
-		AudioSource coinSource;
-		
 		AudioClip clip = (AudioClip)Resources.Load("SFX/coin", typeof(AudioClip));
-		AudioSource soundTrackObject =  gameObject.AddComponent<AudioSource>();
-		soundTrackObject.playOnAwake = false;
-		coinSource = soundTrackObject;
+		AudioSource coinSource = gameObject.AddComponent<AudioSource>();
+		coinSource.playOnAwake = false;
 		coinSource.clip = clip;
 		coinSource.volume = BFPlayer.Instance.soundsEnabled?1:0;
 		coinSource.Play();
-		Destroy(soundTrackObject, 2f);
+		Destroy(coinSource, 2f);
 		       	
 	}
 }
